@@ -3,11 +3,7 @@ using System.Diagnostics.CodeAnalysis;
 using Siemens.Automation.Basics;
 using Siemens.Automation.Basics.Browsing;
 using Siemens.Automation.Basics.DataBinding;
-using Siemens.Automation.Basics.Services;
 using Siemens.Automation.Vci.ViewModel.UI.Browsables;
-using Siemens.Automation.Vci.ViewModel.UI.Browsables.ProjectBrowsableCollections;
-using Siemens.Automation.Vci.ViewModel.UI.Browsables.ProjectTreeSettings;
-using Siemens.Automation.Vci.ViewModel.UI.ProjectInconsistencies;
 using Siemens.Automation.Vci.ViewModel.UI.PropertyAdapter;
 
 namespace Siemens.Automation.Vci.ViewModel.UI

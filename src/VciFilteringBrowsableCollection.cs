@@ -4,14 +4,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Siemens.Automation.Basics;
 using Siemens.Automation.Basics.Browsing;
-using Siemens.Automation.Basics.Container;
 using Siemens.Automation.Basics.DataBinding;
 using Siemens.Automation.ComponentContracts;
 using Siemens.Automation.ObjectFrame;
 using Siemens.Automation.Vci.Util.Browsables;
-using Siemens.Automation.Vci.Util.ErrorReporting;
 using Siemens.Automation.Vci.ViewModel.UI.BrowsableFiltering;
-using Siemens.Automation.Vci.ViewModel.UI.BrowsableFiltering.Filters;
 using Siemens.Automation.Vci.ViewModel.UI.Browsables;
 
 namespace Siemens.Automation.Vci.ViewModel.UI
@@ -118,6 +115,11 @@ namespace Siemens.Automation.Vci.ViewModel.UI
         public IEnumerator GetEnumerator()
         {
             return m_FilteredCollection.GetEnumerator();
+        }
+
+        IEnumerator<IBrowsable> IEnumerable<IBrowsable>.GetEnumerator()
+        {
+            return ((IEnumerable<IBrowsable>)m_FilteredCollection).GetEnumerator();
         }
 
         public void CopyTo(Array array, int index)

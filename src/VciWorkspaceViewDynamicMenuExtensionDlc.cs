@@ -3,7 +3,6 @@ using System.Linq;
 using Siemens.Automation.Basics;
 using Siemens.Automation.Basics.Browsing;
 using Siemens.Automation.FrameApplication.Menu;
-using Siemens.Automation.Utilities;
 using Siemens.Automation.Vci.Openness.AddIn;
 using Siemens.Automation.Vci.ViewModel.UI.Browsables;
 using Siemens.Automation.Openness.AddIn.ContextMenu;

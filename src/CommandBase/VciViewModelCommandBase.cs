@@ -10,7 +10,6 @@ using Siemens.Automation.Vci.ViewModel.UI.DialogHandling;
 using Siemens.Automation.Vci.Workflow.BL.CompilerServices;
 using Siemens.Automation.Vci.Workflow.BL.Logging;
 using Siemens.Automation.ComponentContracts;
-using Siemens.Automation.Vci.Workflow.BL.PLCInstruction;
 
 namespace Siemens.Automation.Vci.ViewModel.UI.CommandBase
 {

@@ -233,7 +233,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
                 DisplayEndDialog(vciLogger, typeof(DragDropExportCommandLogic), m_ServiceId, m_MessageTitle,
                     "ExportCompletedSuccessfully", "ExportCompletedWithErrors", "ExportCompletedWithWarnings",
                     "AlreadyLinkedObjectExportCompleted");
-                return new CommandResult(CommandReturnCodes.Canceled);
+                return new CommandResult(CommandReturnCodes.OK);
             }
             finally
             {

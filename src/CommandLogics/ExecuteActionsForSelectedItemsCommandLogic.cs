@@ -10,6 +10,7 @@ using Siemens.Automation.CommonServices.ProgressService;
 using Siemens.Automation.ObjectFrame;
 using Siemens.Automation.Vci.Storage.BL;
 using Siemens.Automation.Vci.Util.BusinessLogic;
+using Siemens.Automation.Vci.ViewModel.UI.Browsables;
 using Siemens.Automation.Vci.ViewModel.UI.BusinessLogic;
 using Siemens.Automation.Vci.ViewModel.UI.CommandBase;
 using Siemens.Automation.Vci.ViewModel.UI.CommandData;
@@ -73,7 +74,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
             {
                 var syncAction = vciViewModelInternal.SyncSelections.GetSyncAction(browsable);
 
-                bool shouldAddToCommandData = syncAction != DataBinding.SyncAction.None;
+                bool shouldAddToCommandData = syncAction != DataBinding.SyncAction.None && syncAction != DataBinding.SyncAction.NoAction;
                 if (shouldAddToCommandData)
                 {
                     IWorkspaceEntry workspaceEntry;
@@ -84,7 +85,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
                         throw new InvalidOperationException("Items with sync actions should always hvae workspace entries");
                     }
 
-                    // Any action other than None or Import is treated as Export.
+                    // The remaining actions are Import and Export.
                     bool isImport = syncAction == DataBinding.SyncAction.Import;
                     if (isImport)
                     {

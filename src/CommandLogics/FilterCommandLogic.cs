@@ -65,12 +65,12 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
         }
 
         /// <summary>
-        /// Only reacts to values pushed by the adapter, so other change notifications do not
+        /// Only reacts to a mode picked by the user, so other change notifications do not
         /// re-filter the view.
         /// </summary>
         private void OnFilterSelectionChanged(object sender, PropertyAdapterUpdateEventArgs e)
         {
-            if (e.PropertyChangedReason != PropertyChangedReason.RetrievedByAdapter)
+            if (e.PropertyChangedReason != PropertyChangedReason.PropertyValue)
                 return;
             // Retained flags are cleared before the new filter is applied to the project
             // browsables.

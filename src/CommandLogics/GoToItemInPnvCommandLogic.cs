@@ -1,7 +1,6 @@
 using System;
 using System.Linq.Expressions;
 using Siemens.Automation.Basics;
-using Siemens.Automation.Basics.Reflection.Internal;
 using Siemens.Automation.CommonServices;
 using Siemens.Automation.CommonServices.CommandHandling;
 using Siemens.Automation.ComponentContracts;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Siemens.Automation.Basics;
 using Siemens.Automation.Basics.Browsing;
 using Siemens.Automation.CommonServices;
@@ -37,6 +38,15 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
         internal static bool IsResponsible(ICommand command)
         {
             return command.CommandID == SetImportActionCommandData.CommandId;
+        }
+
+        /// <summary>
+        /// Plans an import for every enabled leaf below the selection that has a status.
+        /// </summary>
+        public override CommandResult Execute()
+        {
+            SyncActionSetter.SetAction(CommandData.VciViewModel, CommandData.SelectedObjects.SelectMany(GetLeafBrowsables), DataBinding.SyncAction.Import, false);
+            return new CommandResult(CommandReturnCodes.Ok);
         }
 
         /// <summary>

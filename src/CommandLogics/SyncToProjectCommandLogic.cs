@@ -149,7 +149,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
                 // shown, on both the cancellation path and the normal path.
                 using (IVciProgress<IWorkspaceEntry> progress = new SyncProgress(syncEntries, m_ProgressService))
                 {
-                    var command = new SyncMultipleCommandData(syncEntries.Select(entry => new KeyValuePair<IWorkspaceEntry, SyncAction>(entry, SyncAction.ExportToProject)).ToArray(),
+                    var command = new SyncMultipleCommandData(syncEntries.Select(entry => new KeyValuePair<IWorkspaceEntry, Workflow.BL.SyncAction>(entry, Workflow.BL.SyncAction.ExportToProject)).ToArray(),
                         logger, CommandData.CompileCallback, CommandData.CustomerAddInErrorCallback, progress, CommandData.VciViewModel.WorkspaceViewModel.ConfiguredVersionControlAddIn);
                     var result = command.ExecuteCallerHandlesReturnedException(m_CommandProcessor);
                     // A cancellation still writes the log and returns OK; only the message differs

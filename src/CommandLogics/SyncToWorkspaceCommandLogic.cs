@@ -150,7 +150,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
                 // result dialog appears.
                 using (IVciProgress<IWorkspaceEntry> progress = new SyncProgress(syncEntries, m_ProgressService))
                 {
-                    var command = new SyncMultipleCommandData(syncEntries.Select(entry => new KeyValuePair<IWorkspaceEntry, SyncAction>(entry, SyncAction.ImportToWorkspace)).ToArray(),
+                    var command = new SyncMultipleCommandData(syncEntries.Select(entry => new KeyValuePair<IWorkspaceEntry, Workflow.BL.SyncAction>(entry, Workflow.BL.SyncAction.ImportToWorkspace)).ToArray(),
                         logger, CommandData.CompileCallback, CommandData.CustomerAddInErrorCallback, progress, CommandData.VciViewModel.WorkspaceViewModel.ConfiguredVersionControlAddIn);
                     var result = command.ExecuteCallerHandlesReturnedException(m_CommandProcessor);
                     // Cancellation returns OK after logging and shows the cancelled message. Other

@@ -7,7 +7,6 @@ using System.Linq.Expressions;
 using Siemens.Automation.Basics.Browsing;
 using Siemens.Automation.Basics.DataBinding;
 using Siemens.Automation.Basics.Extensions;
-using Siemens.Automation.Basics.Reflection.Internal;
 using Siemens.Automation.CommonServices.GenericBrowser;
 using Siemens.Automation.ComponentContracts;
 using Siemens.Automation.ObjectFrame;

@@ -132,7 +132,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.PropertyAdapter
 			{
 			    // The cast throws if PropertyValue was ever set to something other than a
 			    // FilterMode.
-			    errorInfo.ErrorState = (m_VciViewModelInternal.RetainedBrowsables.Count == 0) || ((FilterMode) PropertyValue == FilterMode.DifferencesAcrossAllTargets) ? ErrorState.NoError : ErrorState.Information;
+			    errorInfo.ErrorState = (m_VciViewModelInternal.RetainedBrowsables.Count == 0) || ((FilterMode) PropertyValue == FilterMode.ShowAllObjects) ? ErrorState.NoError : ErrorState.Information;
 			}
 			return true;
 		}

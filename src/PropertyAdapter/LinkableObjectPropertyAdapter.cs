@@ -4,7 +4,6 @@ using System.ComponentModel;
 using Siemens.Automation.Basics.Browsing;
 using Siemens.Automation.Basics.DataBinding;
 using Siemens.Automation.Vci.Client.BL;
-using Siemens.Automation.Vci.Client.Import.BL;
 
 namespace Siemens.Automation.Vci.ViewModel.UI.PropertyAdapter
 {

@@ -254,6 +254,41 @@ namespace Siemens.Automation.Vci.ViewModel.UI.PropertyAdapter
 
       #endregion IPropertyAdapter
 
+      #region IPropertyValidateValue
+
+      /// <summary>
+      /// Rejects a path that holds one of the characters GetInvalidPathCharacters lists, or another
+      /// character the platform forbids in a path; the message names the characters. The
+      /// platform's own directory separator stays allowed.
+      /// </summary>
+      bool IPropertyValidateValue.ValidateValue(object inputValue, ITypeDescriptorContext typeContext, System.Globalization.CultureInfo cultureInfo, IErrorInfo errorInfo)
+      {
+         string invalidPathCharacters = GetInvalidPathCharacters().Replace(Path.DirectorySeparatorChar + " ", "");
+         string path = inputValue as string ?? string.Empty;
+         foreach (char character in path)
+         {
+            if ((!Char.IsWhiteSpace(character) && invalidPathCharacters.IndexOf(character) >= 0)
+               || Array.IndexOf(Path.GetInvalidPathChars(), character) >= 0)
+            {
+               if (errorInfo != null)
+               {
+                  errorInfo.ErrorDescription = MultilingualTextFactory.CreateResourceBased("WorkspacePathInvalidCharsError", typeof(WorkspacePathPropertyAdapter), invalidPathCharacters.Trim()).ToString();
+                  errorInfo.ErrorState = ErrorState.Warning;
+               }
+               return false;
+            }
+         }
+
+         if (errorInfo != null)
+         {
+            errorInfo.ErrorDescription = null;
+            errorInfo.ErrorState = ErrorState.None;
+         }
+         return true;
+      }
+
+      #endregion IPropertyValidateValue
+
       #endregion public member
 
       #region private member

@@ -4,7 +4,6 @@ using Siemens.Automation.Basics.Browsing;
 using Siemens.Automation.CommonServices.ClipboardService;
 using Siemens.Automation.Basics;
 using Siemens.Automation.ComponentContracts;
-using Siemens.Automation.Basics.Interfaces;
 using Siemens.Automation.CommonServices;
 using Siemens.Automation.Vci.Util.BusinessLogic;
 

@@ -1,8 +1,6 @@
 using System.Windows.Forms;
 using Siemens.Automation.CommonServices.ClipboardService;
 using Siemens.Automation.ComponentContracts;
-using Siemens.Automation.FrameApplication.SymbolicNames;
-using Siemens.Automation.Opns.AddIn.SymbolicNames;
 using Siemens.Automation.Basics.Browsing;
 using Siemens.Automation.Basics;
 

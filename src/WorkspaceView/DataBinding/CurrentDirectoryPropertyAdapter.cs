@@ -54,9 +54,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.DataBinding
         {
             get
             {
-                // Null while no root is set. Example: root "C:\ws" and relative "\a" give
-                // "C:\ws\a" here; Path.Combine drops the root when the second part starts with a
-                // separator.
+                // Null while no root is set. Example: root "C:\ws" and relative "a" give "C:\ws\a".
                 if (InnerAdapter.PropertyValue is string basePath)
                 {
                     return Path.Combine(basePath, m_RelativePath);
@@ -88,7 +86,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.DataBinding
                 {
                     // the current directory is relative to the workspace path.
                     var relPath = currentDirectory.FullName.Remove(0, basePath.FullName.Length);
-                    m_RelativePath = relPath;
+                    m_RelativePath = relPath.TrimStart(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar);
                     FirePropertyChanged();
                 }
             }
