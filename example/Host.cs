@@ -79,7 +79,7 @@ namespace Example
             dlcs.Register(typeof(IFeatureInstanceManagerFactory).FullName, AddIns.FeatureInstanceManagerFactory);
             dlcs.Register(typeof(StandInClientProvider).FullName, new StandInClientProvider(Project), typeof(IVciClientProvider).FullName);
 
-            Processor.AddHandler(new BusinessLogicHandler(Context));
+            Processor.AddHandler(new BusinessLogicHandler(Context) { Workspace = Workspace });
             Processor.AddHandler(new NavigationHandler());
             Clipboard.DefaultClipboardTarget.RegisterDropCommand(ProjectClipboardType, WorkspaceClipboardType, CommandPrefix + "DragDropExport");
             Clipboard.DefaultClipboardTarget.RegisterDropCommand(WorkspaceClipboardType, ProjectClipboardType, CommandPrefix + "DragDropImport");
@@ -91,7 +91,7 @@ namespace Example
                 Processor.AddHandler((ICommandHandler)LoadPlugInDlc("CommandHandler.CommandHandler"));
                 LoadPlugInDlc("ProjectView.ClipboardService.ProjectClipboardResolver");
                 LoadPlugInDlc("WorkspaceView.ClipboardService.WorkspaceClipboardResolver");
-                m_MenuExtension = LoadPlugInDlc("VciWorkspaceViewDynamicMenuExtensionDlc");
+                m_MenuExtension = LoadPlugInDlc("VciWorkspaceViewDynamicMenuExtensionDlc", AddIns);
                 m_CompareToolBrowser = LoadPlugInDlc("Providers.CompareToolBrowser");
                 ViewModel = viewProvider.CreateViewModel(WorkspaceObject);
             });
@@ -143,10 +143,10 @@ namespace Example
             Ui.Dispose();
         }
 
-        private object LoadPlugInDlc(string typeName)
+        private object LoadPlugInDlc(string typeName, params object[] args)
         {
             var type = Type.GetType(PlugIn + "." + typeName + ", " + PlugIn, true);
-            var dlc = Activator.CreateInstance(type, true);
+            var dlc = Activator.CreateInstance(type, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic, null, args, null);
             ((DlcRegistry)Context.DlcManager).Attach(type.FullName, dlc, type.FullName);
             return dlc;
         }
@@ -353,7 +353,7 @@ namespace Example
             var row = ViewModel.ProjectViewModel.RootBrowsable;
             foreach (var name in path.Split('/'))
             {
-                row = Children(row).FirstOrDefault(child => child.NameValue() == name)
+                row = Children(row).FirstOrDefault(child => Equals(child.NameValue(), name))
                     ?? throw new ArgumentException("no object " + path);
             }
             return row;

@@ -8,6 +8,7 @@ using Siemens.Automation.Basics.Browsing;
 using Siemens.Automation.Basics.DataBinding;
 using Siemens.Automation.ObjectFrame;
 using Siemens.Automation.Vci.Util;
+using Siemens.Automation.Vci.Util.Browsables;
 using Siemens.Automation.Vci.Util.SafeFileHandling;
 
 namespace Siemens.Automation.Vci.Storage.BL
@@ -156,8 +157,10 @@ namespace Siemens.Automation.Vci.Storage.BL
             return workspaceEntry != null;
         }
 
+        // The entry keeps the innermost object (wrappers are peeled off); an existing entry of the object is repointed.
         public IWorkspaceEntry CreateEntry(IBrowsable linkedObject, Guid objectGuid, string relativePath)
         {
+            linkedObject = VciBrowsableWrapperBase.Unwrap(linkedObject) as IBrowsable ?? linkedObject;
             if (m_Entries.TryGetValue(objectGuid, out StandInWorkspaceEntry existing))
             {
                 existing.LinkedObject = linkedObject ?? existing.LinkedObject;

@@ -478,13 +478,17 @@ namespace Siemens.Automation.Vci.Workflow.BL
                 EnsureConsistent(core, data.CompileCallback);
                 string tempFile = Path.Combine(Path.GetTempPath(), "vci-compare-" + Guid.NewGuid().ToString("N"), core.Name + BlockFile.Extension);
                 BlockFile.Write(tempFile, core.Name, core.Content);
-                RunCompareTool(tool, tempFile, linkedFile);
+                if (RunCompareTool(tool, tempFile, linkedFile))
+                {
+                    Directory.Delete(Path.GetDirectoryName(tempFile), true);
+                }
             }
             return new CommandResult(CommandReturnCodes.OK);
         }
 
         // The setting holds a program, optionally followed by arguments; the two files are appended.
-        private static void RunCompareTool(string tool, string projectFile, string workspaceFile)
+        // True when the program has exited (its temporary file may then be removed).
+        private static bool RunCompareTool(string tool, string projectFile, string workspaceFile)
         {
             string program = tool.Trim();
             string arguments = string.Empty;
@@ -500,7 +504,7 @@ namespace Siemens.Automation.Vci.Workflow.BL
             arguments += "\"" + projectFile + "\" \"" + workspaceFile + "\"";
             using (Process process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false }))
             {
-                process?.WaitForExit(60000);
+                return process == null || process.WaitForExit(60000);
             }
         }
 
