@@ -48,6 +48,8 @@ namespace Example
         public Host(string projectFolder, TextWriter output)
         {
             Out = output;
+            // The stand-in's feedback, log, menu and navigation print to the console of the host program.
+            Console.SetOut(output);
             Context = new StandInWorkingContext();
             var dlcs = (DlcRegistry)Context.DlcManager;
             Ui = new ThreadSynchronizer();
