@@ -74,7 +74,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
             {
                 var syncAction = vciViewModelInternal.SyncSelections.GetSyncAction(browsable);
 
-                bool shouldAddToCommandData = syncAction != DataBinding.SyncAction.None && syncAction != DataBinding.SyncAction.NoAction;
+                bool shouldAddToCommandData = syncAction != DataBinding.SyncAction.None;
                 if (shouldAddToCommandData)
                 {
                     IWorkspaceEntry workspaceEntry;
@@ -85,7 +85,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
                         throw new InvalidOperationException("Items with sync actions should always hvae workspace entries");
                     }
 
-                    // The remaining actions are Import and Export.
+                    // Any action other than None or Import is treated as Export.
                     bool isImport = syncAction == DataBinding.SyncAction.Import;
                     if (isImport)
                     {
