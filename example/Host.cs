@@ -192,7 +192,10 @@ namespace Example
                     Run("SyncToProject", args.Select(ProjectRow).ToArray());
                     break;
                 case "link":
-                    SetCell(ProjectRow(args[0]), "WorkspaceFile", args[1]);
+                    // Typed into the WorkspaceFile cell (a full path, as picked in the current workspace folder)
+                    // or, when named, into the WorkspacePath cell (relative to the workspace root).
+                    SetCell(ProjectRow(args[0]), args.ElementAtOrDefault(2) ?? "WorkspaceFile", args.ElementAtOrDefault(2) == "WorkspacePath"
+                        ? args[1] : ViewModel.WorkspaceViewModel.GetWorkspacePathPropertyAdapter().PropertyValue + args[1]);
                     break;
                 case "unlink":
                     Run("Unlink", args.Select(ProjectRow).ToArray());
