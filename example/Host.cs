@@ -44,6 +44,7 @@ namespace Example
         private readonly DialogCallbacks m_Callbacks = new DialogCallbacks();
         private object m_MenuExtension;
         private object m_CompareToolBrowser;
+        private readonly HashSet<IPropertyAdapter> m_BoundCells = new HashSet<IPropertyAdapter>();
 
         public Host(string projectFolder, TextWriter output)
         {
@@ -349,11 +350,11 @@ namespace Example
             Out.WriteLine("compare tool: " + Settings.GetValue("Vci/Compare/Command"));
         }
 
-        /// <summary>Finds a row of the project view by its path of names below the project.</summary>
+        /// <summary>Finds a row of the project view by its path of names below the project ("/" is the project itself).</summary>
         public IBrowsable ProjectRow(string path)
         {
             var row = ViewModel.ProjectViewModel.RootBrowsable;
-            foreach (var name in path.Split('/'))
+            foreach (var name in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 row = Children(row).FirstOrDefault(child => Equals(child.NameValue(), name))
                     ?? throw new ArgumentException("no object " + path);
@@ -391,9 +392,19 @@ namespace Example
         {
             foreach (var child in Children(row))
             {
+                Bind(child.AccessService<IPropertyContainer>()?["Status"]);
                 Out.WriteLine("{0}{1,-20} Status={2} Action={3} WorkspacePath={4} WorkspaceFile={5}", new string(' ', depth * 2),
                     child.NameValue(), Cell(child, "Status"), Cell(child, "Action"), Cell(child, "WorkspacePath"), Cell(child, "WorkspaceFile"));
                 ShowProject(child, depth + 1);
+            }
+        }
+
+        /// <summary>Listens to a shown cell as the host's grid does to repaint it; a group's status is kept up to date only for listeners.</summary>
+        private void Bind(IPropertyAdapter cell)
+        {
+            if (cell != null && m_BoundCells.Add(cell))
+            {
+                cell.PropertyChanged += (sender, e) => { };
             }
         }
 
@@ -457,7 +468,10 @@ namespace Example
                 workspaceRootPathAdapter.PropertyValue = m_Root;
                 if (m_AddIn != null)
                 {
-                    versionControlAddInsAdapter.PropertyValue = m_AddIn;
+                    // Picked from the dialog's drop-down: the add-ins the adapter offers.
+                    versionControlAddInsAdapter.PropertyValue = versionControlAddInsAdapter.TypeConverter.GetStandardValues().Cast<VciAddIn>()
+                        .FirstOrDefault(addIn => addIn.Identifier == m_AddIn || addIn.AddInName == m_AddIn)
+                        ?? throw new ArgumentException("no add-in " + m_AddIn);
                 }
                 return true;
             }
