@@ -385,9 +385,15 @@ namespace Example
                 : browser.GetChildren(row, BrowsableCollectionBehavior.ShowProgressWithDelay).Cast<IBrowsable>().ToList();
         }
 
-        public static string Cell(IBrowsable row, string property)
+        /// <summary>Reads a shown cell; like the host's grid it listens to the cell from then on to repaint it.</summary>
+        public string Cell(IBrowsable row, string property)
         {
-            var value = row.AccessService<IPropertyContainer>()?[property]?.PropertyValue;
+            var cell = row.AccessService<IPropertyContainer>()?[property];
+            if (cell != null && m_BoundCells.Add(cell))
+            {
+                cell.PropertyChanged += (sender, e) => { };
+            }
+            var value = cell?.PropertyValue;
             return value == null ? "" : value.ToString();
         }
 
@@ -395,19 +401,9 @@ namespace Example
         {
             foreach (var child in Children(row))
             {
-                Bind(child.AccessService<IPropertyContainer>()?["Status"]);
                 Out.WriteLine("{0}{1,-20} Status={2} Action={3} WorkspacePath={4} WorkspaceFile={5}", new string(' ', depth * 2),
                     child.NameValue(), Cell(child, "Status"), Cell(child, "Action"), Cell(child, "WorkspacePath"), Cell(child, "WorkspaceFile"));
                 ShowProject(child, depth + 1);
-            }
-        }
-
-        /// <summary>Listens to a shown cell as the host's grid does to repaint it; a group's status is kept up to date only for listeners.</summary>
-        private void Bind(IPropertyAdapter cell)
-        {
-            if (cell != null && m_BoundCells.Add(cell))
-            {
-                cell.PropertyChanged += (sender, e) => { };
             }
         }
 

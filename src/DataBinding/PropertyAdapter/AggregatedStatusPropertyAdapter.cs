@@ -18,16 +18,15 @@ namespace Siemens.Automation.Vci.ViewModel.UI.DataBinding.PropertyAdapter
         #region constructors
 
         /// <summary>
-        /// While someone listens, the strategy caches the aggregated value until a child status
-        /// change, a collection change or a project refresh invalidates it; subscriptions start
-        /// only when the first listener attaches to PropertyChanged. Without listeners no
-        /// invalidation arrives, so the value is recalculated on every read.
+        /// The strategy caches the aggregated value until a child status change, a collection
+        /// change or a project refresh invalidates it; subscriptions start only when the first
+        /// listener attaches to PropertyChanged.
         /// </summary>
         internal AggregatedStatusPropertyAdapter(IBrowsable browsable, IVciViewModel viewModel)
         {
             m_Browsable = browsable;
             m_ViewModel = viewModel;
-            m_CalculationStrategy = new NonCachingCalculationStrategy<CompareStatus?>(this.CalculateAggregateStatus);
+            m_CalculationStrategy = new CachingCalculationStrategy<CompareStatus?>(this.CalculateAggregateStatus);
             m_Subcriptions = new List<IBrowsable>();
         }
 
@@ -260,7 +259,6 @@ namespace Siemens.Automation.Vci.ViewModel.UI.DataBinding.PropertyAdapter
                 // only join the delegate.
                 if (m_PropertyChanged == null)
                 {
-                    m_CalculationStrategy = new CachingCalculationStrategy<CompareStatus?>(this.CalculateAggregateStatus);
                     ((IProjectViewModelInternal)m_ViewModel.ProjectViewModel).Refreshed += CollectionRefreshed;
                     this.Subscribe();
                 }
@@ -279,7 +277,6 @@ namespace Siemens.Automation.Vci.ViewModel.UI.DataBinding.PropertyAdapter
                     ((IProjectViewModelInternal)m_ViewModel.ProjectViewModel).Refreshed -= CollectionRefreshed;
                     m_Subcriptions.Clear();
                     m_Children = null;
-                    m_CalculationStrategy = new NonCachingCalculationStrategy<CompareStatus?>(this.CalculateAggregateStatus);
                 }
             }
         }
@@ -383,7 +380,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.DataBinding.PropertyAdapter
         #region members
 
         private readonly IBrowsable m_Browsable;
-        private ICachingCalculationStrategy<CompareStatus?> m_CalculationStrategy;
+        private readonly ICachingCalculationStrategy<CompareStatus?> m_CalculationStrategy;
         private readonly IVciViewModel m_ViewModel;
         private IBrowsableCollection m_Children;
         private bool m_Subscribed;
