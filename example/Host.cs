@@ -63,6 +63,8 @@ namespace Example
             Settings = new SettingsService();
             Clipboard = new ClipboardService();
             AddIns = new StandInAddInManager();
+            // The installed add-in brings its own items for the context menu of the workspace view.
+            AddIns.AddContextMenuAddIn("PlainFiles", "Show file history", "Check file");
 
             dlcs.Register("Siemens.Automation.Basics.Synchronizer.ThreadSynchronizer", Ui);
             dlcs.Register("Siemens.Automation.ObjectFrame.CorePersistence", Project);
@@ -288,7 +290,9 @@ namespace Example
             var update = new CommandUIUpdate();
             Processor.UpdateUI(command, update);
             var adapter = update.PropertyContainer[update.PropertyName];
-            adapter.PropertyValue = Enum.Parse(adapter.PropertyType, mode);
+            // The filter box lists the modes; a short name (Linked) stands for its mode (ShowLinkedObjects).
+            var modeName = Enum.GetNames(adapter.PropertyType).Contains(mode) ? mode : "Show" + mode + "Objects";
+            adapter.PropertyValue = Enum.Parse(adapter.PropertyType, modeName);
         }
 
         private void Drop(IEnumerable<IBrowsable> sources, IBrowsable target)
@@ -457,7 +461,15 @@ namespace Example
                 workspaceRootPathAdapter.PropertyValue = m_Root;
                 if (m_AddIn != null)
                 {
-                    versionControlAddInsAdapter.PropertyValue = m_AddIn;
+                    // The dialog's drop-down offers the adapter's add-ins; the user picks one by its identifier or name.
+                    var addIn = versionControlAddInsAdapter.TypeConverter.GetStandardValues().Cast<VciAddIn>()
+                        .FirstOrDefault(item => item.Identifier == m_AddIn || item.AddInName == m_AddIn);
+                    if (addIn == null)
+                    {
+                        Console.WriteLine("rejected: no add-in " + m_AddIn);
+                        return false;
+                    }
+                    versionControlAddInsAdapter.PropertyValue = addIn;
                 }
                 return true;
             }
@@ -478,7 +490,8 @@ namespace Example
 
             public void AddDynamicCommandMenuItem(DynamicCommandMenuItemParams menuItemParams)
             {
-                m_Out.WriteLine("menu item: " + menuItemParams);
+                // The host's always-disabled command shows an item that can't be clicked.
+                m_Out.WriteLine("menu item: " + menuItemParams.Text + (menuItemParams.CommandId == "Openness.AddIn.ContextMenu.AlwaysDisabled" ? " (disabled)" : ""));
             }
         }
     }

@@ -110,7 +110,7 @@ namespace Siemens.Automation.Vci.Storage.BL
     {
         private readonly Dictionary<Guid, StandInWorkspaceEntry> m_Entries = new Dictionary<Guid, StandInWorkspaceEntry>();
         private readonly SimplePropertyAdapter m_RootPathAdapter;
-        private VciAddIn m_ConfiguredVciAddIn;
+        private VciAddIn m_ConfiguredVciAddIn = new VciAddIn("", ""); // none configured: the empty add-in
         private int m_HistoryCounter;
 
         public StandInWorkspace()

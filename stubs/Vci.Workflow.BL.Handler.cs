@@ -60,7 +60,7 @@ namespace Siemens.Automation.Vci.Workflow.BL
                     case GetVciAddInsCommandData _:
                         return new Logic(() => new CommandResult(CommandReturnCodes.OK, GetAddIns()));
                     case CompileCommandData d:
-                        return new Logic(() => Compile(d), () => d.Browsables.Any(b => ToCore(b) is CoreObject core && !core.IsGroup));
+                        return new Logic(() => Compile(d), () => d.Browsables.Any(b => ToCore(b) is CoreObject core && !core.IsGroup && !core.IsConsistent));
                     case CompareWSFileCommandData d:
                         return new Logic(() => Compare(d), () => d.WorkspaceEntries.Any(e => e != null));
                     case RefreshSyncStatusCommandData d:
@@ -152,10 +152,10 @@ namespace Siemens.Automation.Vci.Workflow.BL
             return true;
         }
 
-        // A configured add-in that is not installed is an add-in error; the callback decides whether to go on.
+        // A configured add-in that is not installed is an add-in error (the empty add-in means none); the callback decides whether to go on.
         private static void CheckAddIn(StandInWorkspace workspace, VciAddIn addIn, ICustomerAddInCallback callback, VciPersistentLogger logger)
         {
-            if (addIn == null || workspace == null || workspace.InstalledAddIns.Contains(addIn))
+            if (string.IsNullOrEmpty(addIn?.Identifier) || workspace == null || workspace.InstalledAddIns.Contains(addIn))
             {
                 return;
             }
