@@ -301,15 +301,6 @@ namespace Siemens.Automation.Basics.Browsing
             return new Suspension(this);
         }
 
-        /// <summary>Reports a property change of an element to the ObjectChangedEvent listeners.</summary>
-        public void InvokeObjectChangedEvent(BrowsableChangedEventArgs e)
-        {
-            if (m_SuspendCount == 0 && !IsDisposed)
-            {
-                ObjectChangedEvent?.Invoke(this, e);
-            }
-        }
-
         protected void SuspendEvents()
         {
             m_SuspendCount++;

@@ -11,8 +11,7 @@ namespace Siemens.Automation.Basics.DataBinding
         None = 0,
         NoError = None,
         Information,
-        Warning,
-        Error
+        Warning
     }
 
     public interface IErrorInfo
@@ -31,8 +30,7 @@ namespace Siemens.Automation.Basics.DataBinding
     {
         PropertyValue,
         Name,
-        PropertiesInstance,
-        RetrievedByAdapter
+        PropertiesInstance
     }
 
     public class PropertyAdapterUpdateEventArgs : EventArgs

@@ -52,7 +52,6 @@ namespace Siemens.Automation.Basics
 
     public interface IBulkService
     {
-        bool IsBulkOperationRunning { get; }
         event EventHandler BulkOperationStarted;
         event EventHandler BulkOperationFinished;
         void StartBulkOperation();
@@ -64,7 +63,6 @@ namespace Siemens.Automation.Basics
     {
         private int m_Depth;
 
-        public bool IsBulkOperationRunning => m_Depth > 0;
         public event EventHandler BulkOperationStarted;
         public event EventHandler BulkOperationFinished;
 
@@ -97,7 +95,6 @@ namespace Siemens.Automation.Basics
         {
         }
 
-        public bool IsBulkOperationRunning => false;
         public event EventHandler BulkOperationStarted { add { } remove { } }
         public event EventHandler BulkOperationFinished { add { } remove { } }
 
@@ -166,14 +163,7 @@ namespace Siemens.Automation.Basics
         public UserException(string serviceId, string messageId, params MultilingualText[] arguments)
             : base(messageId + (arguments != null && arguments.Length > 0 ? ": " + string.Join(", ", arguments.Select(a => a?.ToString())) : string.Empty))
         {
-            ServiceId = serviceId;
-            MessageId = messageId;
-            Arguments = arguments ?? new MultilingualText[0];
         }
-
-        public string ServiceId { get; }
-        public string MessageId { get; }
-        public MultilingualText[] Arguments { get; }
     }
 
     public class ImageResource
@@ -289,11 +279,8 @@ namespace Siemens.Automation.Basics
 
         public MultiLanguageString(string resourceId, Type resourceOwnerType)
         {
-            ResourceId = resourceId;
             m_Text = ResourceTexts.Find(resourceId, resourceOwnerType) ?? resourceId ?? string.Empty;
         }
-
-        public string ResourceId { get; }
 
         public override string ToString() => m_Text;
 
@@ -425,10 +412,6 @@ namespace Siemens.Automation.Basics
         public IDlcManager DlcManager => Dlcs;
 
         IWorkingContext IWorkingContextProvider.WorkingContext => this;
-
-        public void Register(string dlcId, object dlc, params string[] interfaceIds) => Dlcs.Register(dlcId, dlc, interfaceIds);
-
-        public void Attach(string dlcId, object dlc, params string[] interfaceIds) => Dlcs.Attach(dlcId, dlc, interfaceIds);
 
         public object GetService(Type serviceType)
         {

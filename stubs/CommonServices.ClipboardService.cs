@@ -99,16 +99,12 @@ namespace Siemens.Automation.CommonServices.ClipboardService
     public enum MouseButton
     {
         None,
-        Left,
-        Right,
-        Middle
+        Left
     }
 
     public enum PasteBehaviour
     {
-        Default,
-        Copy,
-        Move
+        Default
     }
 
     public interface IObjectScopeProvider
@@ -153,8 +149,6 @@ namespace Siemens.Automation.CommonServices.ClipboardService
                 m_Scopes.AddRange(other.m_Scopes);
             }
         }
-
-        public IList<ObjectScope> Scopes => m_Scopes.AsReadOnly();
 
         public void Add(ObjectScope scope)
         {

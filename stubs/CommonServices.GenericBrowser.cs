@@ -62,18 +62,12 @@ namespace Siemens.Automation.CommonServices.GenericBrowser
     // Children of a browsable = its IBrowsableCollection service (live); no such service = a leaf with no children.
     public class GenericBrowser : IGenericBrowser, IDlc
     {
-        public string BrowserId { get; private set; }
-
-        public string ViewScope { get; private set; }
-
         public void InitBrowser(string browserId)
         {
-            BrowserId = browserId;
         }
 
         public void DefineViewScope(string viewScope)
         {
-            ViewScope = viewScope;
         }
 
         public bool IsLeaf(IBrowsable browsable)

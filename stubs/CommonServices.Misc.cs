@@ -16,11 +16,8 @@ namespace Siemens.Automation.CommonServices.FeedbackService
     {
         public MessageCellParameters(ILocationNavigator locationNavigator, object[] parameters)
         {
-            LocationNavigator = locationNavigator;
             Parameters = parameters ?? new object[0];
         }
-
-        public ILocationNavigator LocationNavigator { get; }
 
         public object[] Parameters { get; }
     }
@@ -32,26 +29,20 @@ namespace Siemens.Automation.CommonServices.FeedbackService
         void Log(string serviceId, string messageId, DisplayStrategy displayStrategy, MessageCellParameters parameters);
     }
 
-    // Log records every call; a LogInfo entry lands in Entries and is printed, a QuickInfo (the transient pop-up) in QuickInfos.
+    // A LogInfo entry lands in Entries and is printed; a QuickInfo (the transient pop-up) is dropped.
     public class FeedbackContext : IFeedbackContext
     {
         public MultiLanguageString TitleMultiLanguageString { get; set; }
 
         public List<string> Entries { get; } = new List<string>();
 
-        public List<string> QuickInfos { get; } = new List<string>();
-
-        public ILocationNavigator LastLocationNavigator { get; private set; }
-
         public void Log(string serviceId, string messageId, DisplayStrategy displayStrategy, MessageCellParameters parameters)
         {
             var args = parameters?.Parameters ?? new object[0];
             var text = "[" + (TitleMultiLanguageString?.ToString() ?? serviceId) + "] " + messageId
                 + (args.Length > 0 ? " " + string.Join(" ", args.Select(a => a?.ToString() ?? "")) : "");
-            LastLocationNavigator = parameters?.LocationNavigator;
             if (displayStrategy == DisplayStrategy.QuickInfo)
             {
-                QuickInfos.Add(text);
                 return;
             }
             Entries.Add(text);
@@ -153,29 +144,10 @@ namespace Siemens.Automation.CommonServices.ProgressService
 {
     public interface IProgressService
     {
-        // Set by the host (or a test) to ask the running operation to stop.
-        bool CancelRequested { get; set; }
-
-        void Report(string caption, string text, int completed, int total);
-
-        void Close();
     }
 
     public class ProgressService : IProgressService, IDlc
     {
-        public bool CancelRequested { get; set; }
-
-        public List<string> Reports { get; } = new List<string>();
-
-        public void Report(string caption, string text, int completed, int total)
-        {
-            Reports.Add(caption + ": " + text + " (" + completed + "/" + total + ")");
-        }
-
-        public void Close()
-        {
-            CancelRequested = false;
-        }
     }
 }
 
@@ -192,12 +164,9 @@ namespace Siemens.Automation.CommonServices.SettingsService
     {
         private readonly Dictionary<string, object> m_Values = new Dictionary<string, object>();
 
-        public event EventHandler<string> ValueChanged;
-
         public void SetValue(string path, object value)
         {
             m_Values[path] = value;
-            ValueChanged?.Invoke(this, path);
         }
 
         public object GetValue(string path)

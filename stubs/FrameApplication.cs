@@ -80,27 +80,6 @@ namespace Siemens.Automation.FrameApplication.Menu
     {
         void InitializeDynamicMenus(IDynamicGroupMenuItemStructure parentMenuStructure);
     }
-
-    /// <summary>The stand-in's context menu: records the items and prints "menu item: &lt;text&gt;" for each.</summary>
-    public class DynamicGroupMenuItemStructure : IDynamicGroupMenuItemStructure
-    {
-        private readonly object[] m_CommandObjects;
-
-        public DynamicGroupMenuItemStructure(params object[] commandObjects)
-        {
-            m_CommandObjects = commandObjects ?? new object[0];
-        }
-
-        public IEnumerable CommandObjects => m_CommandObjects;
-
-        public List<DynamicCommandMenuItemParams> Items { get; } = new List<DynamicCommandMenuItemParams>();
-
-        public void AddDynamicCommandMenuItem(DynamicCommandMenuItemParams menuItemParams)
-        {
-            Items.Add(menuItemParams);
-            Console.WriteLine("menu item: " + menuItemParams.Text);
-        }
-    }
 }
 
 namespace Siemens.Automation.FrameApplication.Navigation.Base.CommandHandling
@@ -110,15 +89,9 @@ namespace Siemens.Automation.FrameApplication.Navigation.Base.CommandHandling
         public GotoNavigationCommandData(IBrowsable target, bool select, bool openEditor, bool newWindow)
         {
             Target = target;
-            Select = select;
-            OpenEditor = openEditor;
-            NewWindow = newWindow;
         }
 
         public IBrowsable Target { get; }
-        public bool Select { get; }
-        public bool OpenEditor { get; }
-        public bool NewWindow { get; }
     }
 
     /// <summary>Claims GotoNavigationCommandData: records the target and prints "Navigated to &lt;name&gt;".</summary>

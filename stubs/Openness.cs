@@ -78,11 +78,6 @@ namespace Siemens.Automation.Openness.AddIn.Service
             FeatureInstanceManagerFactory.Instances.Add(new VciRepositoryAddIn(vciAddInIdentifier, new ContextMenuAddIn(items)));
         }
 
-        public void AddLocalContextMenu(params string[] items)
-        {
-            FeatureInstanceManagerFactory.Instances.Add(new VciFeatureInstanceData(new ContextMenuAddIn(items)));
-        }
-
         public T GetService<T>() => FeatureInstanceManagerFactory is T factory ? factory : default(T);
 
         public bool WaitOnPreLoad(int timeout) => Loaded;

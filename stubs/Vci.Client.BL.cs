@@ -276,14 +276,6 @@ namespace Siemens.Automation.Vci.Client.BL
                 return false;
             }
         }
-
-        public static void Read(string path, out string name, out string content)
-        {
-            if (!TryRead(path, out name, out content))
-            {
-                throw new InvalidDataException("Not a block file: " + path);
-            }
-        }
     }
 
     // Reads the object name back from a block file; other files have no object name.

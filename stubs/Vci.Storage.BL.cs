@@ -140,12 +140,9 @@ namespace Siemens.Automation.Vci.Storage.BL
                 if (!Equals(m_ConfiguredVciAddIn, value))
                 {
                     m_ConfiguredVciAddIn = value;
-                    ConfiguredVciAddInChanged?.Invoke(this, EventArgs.Empty);
                 }
             }
         }
-
-        public event EventHandler ConfiguredVciAddInChanged;
 
         public event EventHandler WorkspaceEntryAddedOrDeleted;
 

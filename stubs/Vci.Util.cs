@@ -113,12 +113,9 @@ namespace Siemens.Automation.Vci.Util.BusinessLogic
 
     public abstract class SimpleVciProgress<T> : IVciProgress<T>
     {
-        private readonly IProgressService m_ProgressService;
-
         protected SimpleVciProgress(IEnumerable<T> allItems, IProgressService progressService)
         {
             AllItems = (allItems ?? Enumerable.Empty<T>()).ToList();
-            m_ProgressService = progressService;
         }
 
         protected IList<T> AllItems { get; }

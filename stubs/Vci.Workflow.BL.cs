@@ -195,11 +195,9 @@ namespace Siemens.Automation.Vci.Workflow.BL.CommandData
         public RefreshSyncStatusCommandData(IWorkspaceEntry workspaceEntry, ICompileCallback compileCallback)
         {
             WorkspaceEntry = workspaceEntry;
-            CompileCallback = compileCallback;
         }
 
         public IWorkspaceEntry WorkspaceEntry { get; }
-        public ICompileCallback CompileCallback { get; }
     }
 
     public class SyncMultipleCommandData : ICommandData
