@@ -425,20 +425,23 @@ namespace Example
         {
             var words = new List<string>();
             var quoted = false;
+            var hadQuotes = false;
             var word = new System.Text.StringBuilder();
             foreach (var c in line.Trim() + " ")
             {
                 if (c == '"')
                 {
                     quoted = !quoted;
+                    hadQuotes = true;
                 }
                 else if (c == ' ' && !quoted)
                 {
-                    if (word.Length > 0)
+                    if (word.Length > 0 || hadQuotes)
                     {
                         words.Add(word.ToString());
                     }
                     word.Clear();
+                    hadQuotes = false;
                 }
                 else
                 {

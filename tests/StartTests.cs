@@ -55,6 +55,9 @@ namespace Siemens.Automation.Vci.ViewModel.UI.Tests
 
                 Assert.Contains(FolderLine(host.WorkspaceFolder), host.Run("show workspace"));
                 Assert.Equal("PlainFiles", host.Host.Workspace.ConfiguredVciAddIn?.Identifier);
+
+                Assert.Contains("result: Success", host.Run("configure \"\""));
+                Assert.Contains("No workspace is configured.", host.Run("show workspace"));
             }
         }
 

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Windows.Forms;
 using Siemens.Automation.CommonServices;
 using Siemens.Automation.FrameApplication.SettingsEditor;
@@ -27,6 +28,20 @@ namespace Siemens.Automation.Vci.ViewModel.UI.Tests
                     result = handler.CreateLogic(command).Execute();
                 });
                 Assert.Equal(CommandReturnCodes.Error, result.ReturnCode);
+            }
+        }
+
+        [Fact]
+        public void ExplorerOpensTheWorkspaceFolderWithOrWithoutSelectedItems()
+        {
+            using (var host = new TestHost(configure: false))
+            {
+                File.WriteAllText(Path.Combine(host.WorkspaceFolder, "a.txt"), "a");
+                Directory.CreateDirectory(Path.Combine(host.WorkspaceFolder, "d"));
+                host.Run("configure " + TestHost.HostPath(host.WorkspaceFolder));
+
+                Assert.Contains("result: Success", host.Run("explorer"));
+                Assert.Contains("result: Success", host.Run("explorer a.txt d"));
             }
         }
 
