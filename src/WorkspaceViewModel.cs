@@ -108,11 +108,15 @@ namespace Siemens.Automation.Vci.ViewModel.UI
 
         IPropertyAdapter IWorkspaceViewModel.VersionControlAddIns
         {
-            // Runs the command every time the property is read and builds a new adapter; a return
-            // value that is not a VciAddIn[] becomes null.
+            // Runs the command every time the property is read and builds a new adapter; a returned
+            // exception is thrown, and a return value that is not a VciAddIn[] becomes null.
             get
             {
                 var ret = new GetVciAddInsCommandData().ExecuteCallerHandlesReturnedException(m_CommandProcessor);
+                if (ret.Exception != null)
+                {
+                    throw ret.Exception;
+                }
                 return new VciAddInPropertyAdapter(ret.ReturnValue as VciAddIn[], m_VciViewModel);
             }
         }

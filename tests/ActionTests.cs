@@ -27,6 +27,29 @@ namespace Siemens.Automation.Vci.ViewModel.UI.Tests
             }
         }
 
+        /// <summary>An object that is no longer enabled for version control gets a disabled action cell and a refreshed path cell.</summary>
+        [Fact]
+        public void DisablingAnObjectDisablesItsActionCellAndRefreshesItsPathCell()
+        {
+            using (var host = new TestHost())
+            {
+                host.Run("export Motors");
+                var pathUpdates = 0;
+                var actionEnabled = true;
+
+                host.Host.Ui.Run(() =>
+                {
+                    var cells = host.Host.ProjectRow("Motors/Pump").AccessService<IPropertyContainer>();
+                    cells["WorkspacePath"].PropertyChanged += (sender, e) => pathUpdates += e.UpdateControlState ? 1 : 0;
+                    cells["IsEnabledObject"].PropertyValue = false;
+                    actionEnabled = cells["Action"].Enable;
+                });
+
+                Assert.True(pathUpdates > 0);
+                Assert.False(actionEnabled);
+            }
+        }
+
         [Fact]
         public void ActionIsNotStoredForAnUnlinkedRow()
         {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Windows.Forms;
 using Siemens.Automation.CommonServices;
 using Siemens.Automation.CommonServices.ClipboardService;
 using Siemens.Automation.Basics;
@@ -38,6 +39,43 @@ namespace Siemens.Automation.Vci.ViewModel.UI.Tests
                 Assert.Equal("Motors/Pump.xml", host.Cell("Valves/Pump", "WorkspacePath"));
                 Assert.Equal("InSync", host.Cell("Valves/Pump", "Status"));
                 Assert.Contains("ImportCompletedSuccessfully", output);
+            }
+        }
+
+        [Fact]
+        public void ExportOfAGroupTogetherWithOneOfItsBlocksExportsEachBlockOnce()
+        {
+            using (var host = new TestHost())
+            {
+                var output = host.Run("export Motors Motors/Pump");
+
+                Assert.Equal("Motors/Pump.xml", host.Cell("Motors/Pump", "WorkspacePath"));
+                Assert.Contains("ExportCompletedSuccessfully 2", output);
+            }
+        }
+
+        [Fact]
+        public void ImportOntoAGroupDeletedSinceTheDragFails()
+        {
+            using (var host = new TestHost())
+            {
+                host.Run("export Motors");
+                host.Run("cd Motors");
+                CommandResult result = null;
+
+                host.Host.Ui.Run(() =>
+                {
+                    var target = host.Host.ProjectRow("Valves");
+                    var cache = new FormatterCache();
+                    host.Host.WorkspaceRow("Pump.xml").AccessService<IClipboardSource>().DoBeginDrag(cache);
+                    host.Host.Project.Find("Valves").Delete();
+                    target.AccessService<IClipboardTarget>().DoDragDrop(target, null, new DragEventArgs(null, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.None),
+                        cache, PasteBehaviour.Default, MouseButton.Left, null);
+                    result = host.Host.Clipboard.DefaultClipboardTarget.LastResult;
+                });
+
+                Assert.Equal(CommandReturnCodes.Error, result.ReturnCode);
+                Assert.NotNull(result.Exception);
             }
         }
 

@@ -78,6 +78,17 @@ namespace Siemens.Automation.Vci.ViewModel.UI.Tests
         }
 
         [Fact]
+        public void AnInvalidRootFromTheWorkspaceShowsAnInvalidPathRow()
+        {
+            using (var host = new TestHost(configure: false))
+            {
+                host.Host.Ui.Run(() => host.Host.Workspace.RootPath = "relative\\ws");
+
+                Assert.Contains("The path relative\\ws is not valid.", host.Run("show workspace"));
+            }
+        }
+
+        [Fact]
         public void CdEntersASubFolderAndCdDotDotGoesBack()
         {
             using (var host = new TestHost())

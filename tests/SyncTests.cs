@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using Siemens.Automation.Basics;
 using Siemens.Automation.Basics.DataBinding;
+using Siemens.Automation.CommonServices;
 using Siemens.Automation.Vci.Client.BL;
 using Siemens.Automation.Vci.ViewModel.UI.DataBinding;
 using Xunit;
@@ -42,6 +43,28 @@ namespace Siemens.Automation.Vci.ViewModel.UI.Tests
                 Assert.Equal("InSync", host.Cell("Motors", "Status"));
                 Assert.DoesNotContain("Conveyor", output);
                 Assert.Contains("SyncComplete 1", output);
+            }
+        }
+
+        /// <summary>A folder where the block's file belongs makes the write fail; the command reports that error.</summary>
+        [Theory]
+        [InlineData("export Motors")]
+        [InlineData("sync-to-workspace Motors")]
+        [InlineData("execute-actions Motors")]
+        public void AFailedWriteFailsTheCommand(string command)
+        {
+            using (var host = new TestHost())
+            {
+                host.Run("export Motors");
+                host.Run("edit Motors/Pump \"pump changed\"");
+                host.Run("set-export Motors");
+                File.Delete(Path.Combine(host.WorkspaceFolder, "Motors", "Pump.xml"));
+                Directory.CreateDirectory(Path.Combine(host.WorkspaceFolder, "Motors", "Pump.xml"));
+
+                host.Run(command);
+
+                Assert.Equal(CommandReturnCodes.Error, host.Host.LastResult.ReturnCode);
+                Assert.Contains("Pump.xml", host.Host.LastResult.Exception.Message);
             }
         }
 

@@ -159,13 +159,11 @@ namespace Siemens.Automation.Vci.ViewModel.UI.Browsables
         /// </returns>
         public IPropertyAdapter GetWorkspacePathPropertyAdapter()
         {
-            // Passes the enabled-object field as it is now, which stays null unless
-            // GetEnabledObjectPropertyAdapter already ran for this wrapper.
             return m_WorkspacePathAdapter ?? (m_WorkspacePathAdapter = new WorkspacePathPropertyAdapter(
                 this,
                 (IVciViewModelInternal)m_VciViewModel,
                 GetMonitoringPropertyAdapter(), GetSupportProviderForBrowsable(InnerBrowsable),
-                m_StorageQueryHelper, m_EnabledObjectPropertyAdapter));
+                m_StorageQueryHelper, GetEnabledObjectPropertyAdapter()));
         }
 
         /// <summary>

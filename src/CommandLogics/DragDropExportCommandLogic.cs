@@ -224,6 +224,13 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
                                 m_MessageTitle, m_MessageId);
                             return new CommandResult(CommandReturnCodes.Canceled);
                         }
+
+                        // Any other failure is returned with its exception, after the log is written.
+                        if (exception != null)
+                        {
+                            vciLogger.WriteLog();
+                            return exportResult;
+                        }
                     }
                 }
 
@@ -242,14 +249,15 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
         }
         private IEnumerable<KeyValuePair<IBrowsable, ISafeDirectoryInfo>> GetAllExportableItems(IEnumerable<IBrowsable> sourceObjects, string directoryPath, VciPersistentLogger vciLogger)
         {
-            // Dictionary.Add throws ArgumentException if the same browsable is reached twice, for
-            // example when it is dropped both directly and through its parent.
+            // A browsable reached twice, for example when it is dropped both directly and through
+            // its parent, keeps the folder it was reached with first.
             var items = new Dictionary<IBrowsable, ISafeDirectoryInfo>();
             foreach (var item in sourceObjects)
             {
                 // The util will check whether the sourceObject is not valid for export, so there is no need to do this here as well.
                 foreach (var child in GetChildrenAndPaths(item, directoryPath, vciLogger))
-                    items.Add(child.Key, child.Value);
+                    if (!items.ContainsKey(child.Key))
+                        items.Add(child.Key, child.Value);
             }
 
             return items;

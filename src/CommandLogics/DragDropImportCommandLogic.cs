@@ -194,6 +194,13 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
 						return new CommandResult(CommandReturnCodes.Success);
 					}
 
+					// Any other failure is returned as it is, after the partial log is written.
+					if (importResult.ReturnCode != CommandReturnCodes.Success)
+					{
+						vciPersistentLogger.WriteLog();
+						return importResult;
+					}
+
 					IRetentionHandler retainer = ((IVciViewModelInternal)CommandData.VciViewModel).RetainedBrowsables;
 					List<IBrowsable> importedElements = ((IEnumerable<IBrowsable>)importResult.ReturnValue).ToList();
 

@@ -63,8 +63,8 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
         public override CommandResult Execute()
         {
             // Folders are expanded into their leaves, so selecting a folder syncs everything
-            // beneath it.
-            var selectedItems = CommandData.SelectedObjects.SelectMany(GetLeafBrowsables).ToList();
+            // beneath it; a leaf also selected on its own is synced once.
+            var selectedItems = CommandData.SelectedObjects.SelectMany(GetLeafBrowsables).Distinct().ToList();
 
             List<KeyValuePair<IWorkspaceEntry, Workflow.BL.SyncAction>> itemsToSync = new List<KeyValuePair<IWorkspaceEntry, Workflow.BL.SyncAction>>();
 
@@ -123,6 +123,13 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
                         logger.WriteLog();
                         DisplayCancellationDialog(logger, typeof(ExecuteActionsForSelectedItemsCommandLogic), m_ServiceId, m_MessageTitle, "SyncCancelled");
                         return new CommandResult(CommandReturnCodes.Ok);
+                    }
+
+                    // Any other failure is returned with its exception, after the log is written.
+                    if (commandResult.Exception != null)
+                    {
+                        logger.WriteLog();
+                        return commandResult;
                     }
 
                     if (commandResult.ReturnValue != null)

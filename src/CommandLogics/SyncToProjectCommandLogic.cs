@@ -131,15 +131,17 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
                     return result;
                 }
 
-                // Items with no workspace entry for their Guid are silently dropped. syncEntries
-                // can therefore be shorter than sourceEntries, or empty.
+                // Items with no workspace entry for their Guid are silently dropped, and an entry
+                // reached twice is taken once. syncEntries can therefore be shorter than
+                // sourceEntries, or empty.
                 var sourceEntries = GetAllImportableItems(CommandData.SourceBrowsables).ToArray();
                 IList<IWorkspaceEntry> syncEntries = new List<IWorkspaceEntry>();
 
                 foreach (var item in sourceEntries)
                 {
                     IWorkspaceEntry workspaceEntry;
-                    if(workspace.TryGetWorkspaceEntryForObject(((ProjectBrowsable)item).Guid, out workspaceEntry))
+                    if(workspace.TryGetWorkspaceEntryForObject(((ProjectBrowsable)item).Guid, out workspaceEntry)
+                        && !syncEntries.Contains(workspaceEntry))
                     {
                         syncEntries.Add(workspaceEntry);
                     }
@@ -153,14 +155,20 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
                         logger, CommandData.CompileCallback, CommandData.CustomerAddInErrorCallback, progress, CommandData.VciViewModel.WorkspaceViewModel.ConfiguredVersionControlAddIn);
                     var result = command.ExecuteCallerHandlesReturnedException(m_CommandProcessor);
                     // A cancellation still writes the log and returns OK; only the message differs
-                    // from a normal end. Any other failure code falls through to the end dialog,
-                    // which selects the complete, failed or warnings text from the logger.
+                    // from a normal end.
                     if (result.ReturnCode == CommandReturnCodes.ERROR_EXCEPTION_ACCEPTED
                         && result.Exception is CancelOperationException)
                     {
                         logger.WriteLog();
                         DisplayCancellationDialog(logger, typeof(SyncToProjectCommandLogic), m_ServiceId, m_MessageTitle, "SyncCancelled");
                         return new CommandResult(CommandReturnCodes.OK);
+                    }
+
+                    // Any other failure is returned with its exception, after the log is written.
+                    if (result.Exception != null)
+                    {
+                        logger.WriteLog();
+                        return result;
                     }
                 }
 

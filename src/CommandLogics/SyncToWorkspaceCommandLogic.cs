@@ -131,16 +131,17 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
                     return result;
                 }
 
-                // Only items that already have a workspace entry are synced. The others are
-                // skipped without a log entry, and an empty list still runs the command and shows
-                // the end dialog.
+                // Only items that already have a workspace entry are synced, each entry once. The
+                // others are skipped without a log entry, and an empty list still runs the command
+                // and shows the end dialog.
                 var sourceEntries = GetAllExportableItems(CommandData.SourceBrowsables).ToArray();
                 IList<IWorkspaceEntry> syncEntries = new List<IWorkspaceEntry>();
 
                 foreach (var item in sourceEntries)
                 {
                     IWorkspaceEntry workspaceEntry;
-                    if (workspace.TryGetWorkspaceEntryForObject(((ProjectBrowsable)item).Guid, out workspaceEntry))
+                    if (workspace.TryGetWorkspaceEntryForObject(((ProjectBrowsable)item).Guid, out workspaceEntry)
+                        && !syncEntries.Contains(workspaceEntry))
                     {
                         syncEntries.Add(workspaceEntry);
                     }
@@ -153,15 +154,20 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
                     var command = new SyncMultipleCommandData(syncEntries.Select(entry => new KeyValuePair<IWorkspaceEntry, Workflow.BL.SyncAction>(entry, Workflow.BL.SyncAction.ImportToWorkspace)).ToArray(),
                         logger, CommandData.CompileCallback, CommandData.CustomerAddInErrorCallback, progress, CommandData.VciViewModel.WorkspaceViewModel.ConfiguredVersionControlAddIn);
                     var result = command.ExecuteCallerHandlesReturnedException(m_CommandProcessor);
-                    // Cancellation returns OK after logging and shows the cancelled message. Other
-                    // errors reach DisplayEndDialog, which picks the text from what the logger
-                    // recorded.
+                    // Cancellation returns OK after logging and shows the cancelled message.
                     if (result.ReturnCode == CommandReturnCodes.ERROR_EXCEPTION_ACCEPTED
                         && result.Exception is CancelOperationException)
                     {
                         logger.WriteLog();
                         DisplayCancellationDialog(logger, typeof (SyncToWorkspaceCommandLogic), m_ServiceId, m_MessageTitle, "SyncCancelled");
                         return new CommandResult(CommandReturnCodes.OK);
+                    }
+
+                    // Any other failure is returned with its exception, after the log is written.
+                    if (result.Exception != null)
+                    {
+                        logger.WriteLog();
+                        return result;
                     }
                 }
 

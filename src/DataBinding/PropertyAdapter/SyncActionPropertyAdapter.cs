@@ -153,10 +153,15 @@ namespace Siemens.Automation.Vci.ViewModel.UI.DataBinding.PropertyAdapter
 
     /// <summary>
     /// <value>True</value> if client should enable setter on his side for instance in case of edit box.
+    /// False while the enabled-object adapter reports the object as not enabled for version control.
     /// </summary>
     bool IPropertyAdapter.Enable
     {
-      get { return true; }
+      get
+      {
+        var isEnabled = m_EnabledObjectPropertyAdapter?.PropertyValue;
+        return m_EnabledObjectPropertyAdapter == null || (isEnabled is bool && (bool)isEnabled);
+      }
     }
 
     /// <summary>

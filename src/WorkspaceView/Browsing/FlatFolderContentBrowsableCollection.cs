@@ -86,10 +86,16 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.Browsing
 					m_VciViewModel));
 				return;
 			}
-			// The TryCreate results are ignored; the code after this assumes both folders were
-			// created.
-			SafeDirectoryInfo.TryCreate(currentDirectoryString, out m_CurrentFolder);
-			SafeDirectoryInfo.TryCreate(rootDirectoryString, out m_RootDirectory);
+			// A path that is set but not valid also gets one placeholder row and no watching.
+			if (!SafeDirectoryInfo.TryCreate(currentDirectoryString, out m_CurrentFolder) ||
+				!SafeDirectoryInfo.TryCreate(rootDirectoryString, out m_RootDirectory))
+			{
+				AddBrowsable(new MissingOrInvalidBrowsable(
+					MultilingualTextFactory.CreateResourceBased("InvalidPath", GetType(), currentDirectoryString)
+						.ToString(),
+					m_VciViewModel));
+				return;
+			}
 			if (m_CurrentFolder.Exists)
 			{
 				workspaceDirectoryWatcher.SubscribeToDirectory(m_CurrentFolder,
@@ -115,7 +121,8 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.Browsing
 
 		/// <summary>
 		/// Runs on the UI thread. Only Created and Deleted are handled; changes and renames inside
-		/// the folder are ignored.
+		/// the folder are ignored, and so are created hidden, system and temporary entries, as in
+		/// the initial load.
 		/// </summary>
 		private void PerformDirectoryChangedCallback(FileSystemEventArgs fileSystemArguments)
 		{
@@ -127,6 +134,11 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.Browsing
 			if (fileSystemArguments.ChangeType == WatcherChangeTypes.Created)
 			{
 				var fullPath = fileSystemArguments.FullPath;
+				var attributes = File.Exists(fullPath) || Directory.Exists(fullPath) ? File.GetAttributes(fullPath) : 0;
+				if ((attributes & (FileAttributes.Hidden | FileAttributes.System | FileAttributes.Temporary)) != 0)
+				{
+					return;
+				}
 				IBrowsable newBrowsable;
 				// A new folder is told apart from a new file by checking the disk at the time of
 				// the event.
@@ -307,11 +319,12 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.Browsing
 		}
 
 		/// <summary>
-		/// Removing the last item puts the empty-folder placeholder back.
+		/// The removed item is disposed. Removing the last item puts the empty-folder placeholder back.
 		/// </summary>
 		private bool RemoveBrowsable(IBrowsable element)
 		{
 			var retVal = Remove(element);
+			(element as IDisposable)?.Dispose();
 			if (Count == 0)
 			{
 				return Add(new EmptyFolderBrowsable(m_CurrentFolder, m_VciViewModel));
@@ -351,8 +364,11 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.Browsing
 
 		protected override void Dispose(bool disposing)
 		{
-			// Unhooked even when finalizing, so the adapter stops calling back into this instance.
+			// Unhooked even when finalizing, so the adapter and the watcher stop calling back into
+			// this instance.
 			m_CurrentDirectoryPropertyAdapter.PropertyChanged -= CurrentDirectoryPropertyAdapter_PropertyChanged;
+			((IVciViewModelInternal)m_VciViewModel).WorkspaceDirectoryWatcher.Unsubscribe(DirectoryChangedCallback);
+			((IVciViewModelInternal)m_VciViewModel).WorkspaceDirectoryWatcher.Unsubscribe(RootDirectoryChangedCallback);
 			if (disposing)
 			{
 				DisposeAndClearAllBrowsables();

@@ -80,9 +80,9 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.DataBinding
                     return;
                 }
 
-                // Directories outside the root are ignored. The test is a plain prefix match, so
-                // "C:\ws2" also matches root "C:\ws".
-                if (currentDirectory.FullName.StartsWith(basePath.FullName))
+                // Directories outside the root are ignored. Both paths end with a separator when
+                // they are compared, so "C:\ws2" does not match root "C:\ws".
+                if ((currentDirectory.FullName + Path.DirectorySeparatorChar).StartsWith(basePath.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar))
                 {
                     // the current directory is relative to the workspace path.
                     var relPath = currentDirectory.FullName.Remove(0, basePath.FullName.Length);

@@ -44,7 +44,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.DataBinding
                     return fileInfo.Length;
                 }
 
-                return 0;
+                return 0L;
             }
             set
             {
