@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Siemens.Automation.Vci.ViewModel.UI.Tests
 {
-    /// <summary>Issue 7: the Action column and the action commands.</summary>
+    /// <summary>The Action column and the action commands.</summary>
     public class ActionTests
     {
         [Fact]

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Siemens.Automation.Vci.ViewModel.UI.Tests
 {
-    /// <summary>Issue 8: filters of the project view, retention and refresh, the workspace view's filter.</summary>
+    /// <summary>Filters of the project view, retention and refresh, the workspace view's filter.</summary>
     public class FilterTests
     {
         [Theory]

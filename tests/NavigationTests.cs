@@ -11,7 +11,7 @@ using Xunit;
 
 namespace Siemens.Automation.Vci.ViewModel.UI.Tests
 {
-    /// <summary>Issue 9: go to, compile, compare and refresh sync status.</summary>
+    /// <summary>Go to, compile, compare and refresh sync status.</summary>
     public class NavigationTests
     {
         [Fact]

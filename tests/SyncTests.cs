@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Siemens.Automation.Vci.ViewModel.UI.Tests
 {
-    /// <summary>Issue 6: edit, sync, link and unlink, and the status rules.</summary>
+    /// <summary>Edit, sync, link and unlink, and the status rules.</summary>
     public class SyncTests
     {
         [Fact]

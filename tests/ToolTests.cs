@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Siemens.Automation.Vci.ViewModel.UI.Tests
 {
-    /// <summary>Issue 10: file explorer, context-menu extension and the compare-tool setting.</summary>
+    /// <summary>File explorer, context-menu extension and the compare-tool setting.</summary>
     public class ToolTests
     {
         private const string PlugIn = "Siemens.Automation.Vci.ViewModel.UI.";
