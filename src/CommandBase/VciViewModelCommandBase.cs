@@ -66,7 +66,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandBase
       /// Only one message is chosen, by severity. Errors win over warnings, and warnings win over
       /// success.
       /// </summary>
-      protected void DisplayEndDialog( VciPersistentLogger vciLogger, Type creatorType, string serviceId, string title, string successMessageId, string errorMessageId, string warningMessageid)
+      protected void DisplayEndDialog( VciPersistentLogger vciLogger, Type creatorType, string serviceId, string title, string successMessageId, string errorMessageId, string warningMessageId)
       {
          if (vciLogger == null)
          {
@@ -97,8 +97,8 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandBase
          }
          else if ( warnings > 0 )
          {
-            m_FeedbackService.DefaultContext.Log( serviceId, warningMessageid, DisplayStrategy.QuickInfo, new MessageCellParameters( locationNavigator, new object[] { warnings, successes, label } ) );
-            m_FeedbackService.DefaultContext.Log( serviceId, warningMessageid, DisplayStrategy.LogInfo, new MessageCellParameters( locationNavigator, new object[] { warnings, successes, label } ) );
+            m_FeedbackService.DefaultContext.Log( serviceId, warningMessageId, DisplayStrategy.QuickInfo, new MessageCellParameters( locationNavigator, new object[] { warnings, successes, label } ) );
+            m_FeedbackService.DefaultContext.Log( serviceId, warningMessageId, DisplayStrategy.LogInfo, new MessageCellParameters( locationNavigator, new object[] { warnings, successes, label } ) );
          }
          else
          {
@@ -173,14 +173,14 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandBase
          GetLogStatistics( vciLogger, out error, out successes, out warnings );
          // Unlike the base counts, this one reads vciLogger.Messages again instead of using the
          // snapshot, so it can differ if the log changes meanwhile.
-         alreadyLinked = vciLogger.Messages.Count( P => P.NotificationType == NotificationType.AlreadyLinked );
+         alreadyLinked = vciLogger.Messages.Count( message => message.NotificationType == NotificationType.AlreadyLinked );
       }
 
       /// <summary>
       /// This hides the base DisplayEndDialog with an extra info message ID, so the base version is
       /// still reachable through a base-typed reference.
       /// </summary>
-      protected void DisplayEndDialog( VciPersistentLogger vciLogger, Type creatorType, string serviceId, string title, string successMessageId, string errorMessageId, string warningMessageid, string inforMessageId)
+      protected void DisplayEndDialog( VciPersistentLogger vciLogger, Type creatorType, string serviceId, string title, string successMessageId, string errorMessageId, string warningMessageId, string infoMessageId)
       {
          if (vciLogger == null)
          {
@@ -210,8 +210,8 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandBase
          }
          else if ( warnings > 0 )
          {
-            m_feedbackService.DefaultContext.Log( serviceId, warningMessageid, DisplayStrategy.QuickInfo, new MessageCellParameters( locationNavigator, new object[] { warnings, successes, alreadyLinked, label } ) );
-            m_feedbackService.DefaultContext.Log( serviceId, warningMessageid, DisplayStrategy.LogInfo, new MessageCellParameters( locationNavigator, new object[] { warnings, successes, alreadyLinked, label } ) );
+            m_feedbackService.DefaultContext.Log( serviceId, warningMessageId, DisplayStrategy.QuickInfo, new MessageCellParameters( locationNavigator, new object[] { warnings, successes, alreadyLinked, label } ) );
+            m_feedbackService.DefaultContext.Log( serviceId, warningMessageId, DisplayStrategy.LogInfo, new MessageCellParameters( locationNavigator, new object[] { warnings, successes, alreadyLinked, label } ) );
          }
          else if ( successes > 0 )
          {
@@ -220,8 +220,8 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandBase
          }
          else
          {
-            m_feedbackService.DefaultContext.Log( serviceId, inforMessageId, DisplayStrategy.QuickInfo, new MessageCellParameters( locationNavigator, new object[] { successes, alreadyLinked, label } ) );
-            m_feedbackService.DefaultContext.Log( serviceId, inforMessageId, DisplayStrategy.LogInfo, new MessageCellParameters( locationNavigator, new object[] { successes, alreadyLinked, label } ) );
+            m_feedbackService.DefaultContext.Log( serviceId, infoMessageId, DisplayStrategy.QuickInfo, new MessageCellParameters( locationNavigator, new object[] { successes, alreadyLinked, label } ) );
+            m_feedbackService.DefaultContext.Log( serviceId, infoMessageId, DisplayStrategy.LogInfo, new MessageCellParameters( locationNavigator, new object[] { successes, alreadyLinked, label } ) );
          }
 
          m_feedbackService.DefaultContext.TitleMultiLanguageString = null;

@@ -38,8 +38,8 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
         {
             var vciViewModel = (IVciViewModelInternal)CommandData.VciViewModel;
 
-            var executionModel = vciViewModel.Workspace;
-            if (null == executionModel)
+            var workspace = vciViewModel.Workspace;
+            if (null == workspace)
             {
                 throw new InvalidOperationException("A workspace should always exist.");
             }
@@ -56,7 +56,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
             }
 
             // The chosen value is only copied to the root path after the user confirms.
-            executionModel.WorkspaceSupportProvider.DataBindingSupport.RootPathAdapter.PropertyValue = propertyAdapter.PropertyValue;
+            workspace.WorkspaceSupportProvider.DataBindingSupport.RootPathAdapter.PropertyValue = propertyAdapter.PropertyValue;
 
             // The adapter is returned with the result so the caller can read the chosen path.
             return new CommandResult(CommandReturnCodes.OK, propertyAdapter);

@@ -77,35 +77,35 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
             while (inner is VciBrowsableWrapperBase)
                 inner = ((VciBrowsableWrapperBase)inner).InnerBrowsable;
 
-            ISafeDirectoryInfo myDir = null;
+            ISafeDirectoryInfo targetDirectory = null;
 
             // A missing or invalid target disables the command. Any browsable type not listed
-            // below leaves myDir null, which also disables it.
+            // below leaves targetDirectory null, which also disables it.
             if (inner is MissingOrInvalidBrowsable)
             {
                 commandUiUpdate.Enabled = false;
                 return true;
             }
             else if (inner is SubfolderBrowsable)
-                myDir = ((SubfolderBrowsable)inner).Directory;
+                targetDirectory = ((SubfolderBrowsable)inner).Directory;
             else if (inner is FileBrowsable)
-                myDir = ((FileBrowsable)inner).ParsedFile.FileInfo.Directory;
+                targetDirectory = ((FileBrowsable)inner).ParsedFile.FileInfo.Directory;
             else if (inner is InvalidFileBrowsable)
-                myDir = ((InvalidFileBrowsable)inner).ParentDirectory;
+                targetDirectory = ((InvalidFileBrowsable)inner).ParentDirectory;
             else if (inner is ParentDirectoryBrowsable)
-                myDir = ((ParentDirectoryBrowsable)inner).ParentDirectory;
+                targetDirectory = ((ParentDirectoryBrowsable)inner).ParentDirectory;
             else if (inner is DefaultClipboardTargetBrowsable)
-                myDir = ((DefaultClipboardTargetBrowsable)inner).CurrentDirectory;
+                targetDirectory = ((DefaultClipboardTargetBrowsable)inner).CurrentDirectory;
             else if (inner is EmptyFolderBrowsable)
-                myDir = ((EmptyFolderBrowsable)inner).DirectoryInfo;
+                targetDirectory = ((EmptyFolderBrowsable)inner).DirectoryInfo;
 
-            if (myDir == null)
+            if (targetDirectory == null)
             {
                 commandUiUpdate.Enabled = false;
                 return true;
             }
 
-            if (!myDir.Exists)
+            if (!targetDirectory.Exists)
             {
                 commandUiUpdate.Enabled = false;
                 return true;
@@ -167,41 +167,41 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
                 while (inner is VciBrowsableWrapperBase)
                     inner = ((VciBrowsableWrapperBase)inner).InnerBrowsable;
 
-                ISafeDirectoryInfo myDir = null;
+                ISafeDirectoryInfo targetDirectory = null;
 
                 if (inner is SubfolderBrowsable)
-                    myDir = ((SubfolderBrowsable)inner).Directory;
+                    targetDirectory = ((SubfolderBrowsable)inner).Directory;
                 else if (inner is FileBrowsable)
-                    myDir = ((FileBrowsable)inner).ParsedFile.FileInfo.Directory;
+                    targetDirectory = ((FileBrowsable)inner).ParsedFile.FileInfo.Directory;
                 else if (inner is InvalidFileBrowsable)
-                    myDir = ((InvalidFileBrowsable)inner).ParentDirectory;
+                    targetDirectory = ((InvalidFileBrowsable)inner).ParentDirectory;
                 else if (inner is ParentDirectoryBrowsable)
-                    myDir = ((ParentDirectoryBrowsable)inner).ParentDirectory;
+                    targetDirectory = ((ParentDirectoryBrowsable)inner).ParentDirectory;
                 else if (inner is DefaultClipboardTargetBrowsable)
-                    myDir = ((DefaultClipboardTargetBrowsable)inner).CurrentDirectory;
+                    targetDirectory = ((DefaultClipboardTargetBrowsable)inner).CurrentDirectory;
                 else if (inner is EmptyFolderBrowsable)
-                    myDir = ((EmptyFolderBrowsable)inner).DirectoryInfo;
+                    targetDirectory = ((EmptyFolderBrowsable)inner).DirectoryInfo;
 
-                if (myDir == null)
+                if (targetDirectory == null)
                 {
                     throw new InvalidOperationException("The target was not valid");
                 }
 
                 // The folder may have vanished since the UI check. In that case only an error is
                 // logged, and the code still reaches the log write and end dialog below.
-                if (!Directory.Exists(myDir.FullName))
+                if (!Directory.Exists(targetDirectory.FullName))
                 {
                     vciLogger.AddMessage(new VciLogMessage(NotificationType.Error,
                         MultilingualTextFactory.CreateResourceBased("TargetDoesNotExist",
                                     typeof(DragDropExportCommandLogic),
-                                    myDir.FullName)));
+                                    targetDirectory.FullName)));
                 }
                 else
                 {
                     // ToArray runs the lazy iterator exactly once. Its path errors are therefore
                     // logged once, and Retain, progress and the export all see the same set of
                     // items.
-                    var allChildren = GetAllExportableItems(sourceObjects, myDir.FullName, vciLogger).ToArray();
+                    var allChildren = GetAllExportableItems(sourceObjects, targetDirectory.FullName, vciLogger).ToArray();
 
                     // Retain the browsables that will get changed during the export (especially the ones we are exporting to)
                     ((IVciViewModelInternal)CommandData.VciViewModel).RetainedBrowsables.Retain(allChildren.Select(item => item.Key).ToList());
@@ -265,22 +265,22 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
 
         private IVciSupportProvider GetSupportProviderForBrowsable(IBrowsable browsable)
         {
-            var wcontext = WorkingContext.FindWorkingContextForGivenObjects(new[] { browsable });
-            var cpLoads = wcontext.DlcManager.Load(new DlcLoadFilter { InterfaceIds = new[] { typeof(IVciClientProvider).FullName } });
-            IVciSupportProvider retval = null;
-            foreach (var item in cpLoads)
+            var workingContext = WorkingContext.FindWorkingContextForGivenObjects(new[] { browsable });
+            var clientLogicProviders = workingContext.DlcManager.Load(new DlcLoadFilter { InterfaceIds = new[] { typeof(IVciClientProvider).FullName } });
+            IVciSupportProvider supportProvider = null;
+            foreach (var item in clientLogicProviders)
             {
                 // Every loaded DLC must implement IVciClientProvider, otherwise the whole lookup
                 // throws. The first provider that returns a non-null support provider wins, and
                 // the rest are never asked. Null means no provider knows this browsable.
-                if (!(item is IVciClientProvider cp))
+                if (!(item is IVciClientProvider vciClientProvider))
                 {
                     throw new InvalidOperationException("The client logic provider dlc was not an IVciClientProvider.");
                 }
-                if ((retval = cp.GetSupportProvider(browsable)) != null)
+                if ((supportProvider = vciClientProvider.GetSupportProvider(browsable)) != null)
                     break;
             }
-            return retval;
+            return supportProvider;
         }
 
 
@@ -324,11 +324,11 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
                     // child's, so every child shares the same subfolder. For example, "C:\ws"
                     // under a parent named "Blocks" becomes "C:\ws\Blocks". A null name still
                     // appends a trailing backslash.
-                    var newCurrentPath = propertyContainer[nameOfName].PropertyValue as string;
+                    var parentFolderName = propertyContainer[nameOfName].PropertyValue as string;
 
-                    foreach (var done in GetChildrenAndPaths(browsableChild,
-                        currentPath + "\\" + newCurrentPath, vciLogger))
-                        yield return done;
+                    foreach (var childAndPath in GetChildrenAndPaths(browsableChild,
+                        currentPath + "\\" + parentFolderName, vciLogger))
+                        yield return childAndPath;
                 }
             }
         }

@@ -253,10 +253,10 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
 			// file's path is relative to the folder that was dropped, not to its parent on disk.
 			foreach (ISafeDirectoryInfo directory in directories)
 			{
-				foreach (KeyValuePair<ISafeFileInfo, string> foo in GetFileAndRelativePath(
+				foreach (KeyValuePair<ISafeFileInfo, string> fileAndPath in GetFileAndRelativePath(
 					directory, newRelativePath))
 				{
-					yield return foo;
+					yield return fileAndPath;
 				}
 			}
 		}

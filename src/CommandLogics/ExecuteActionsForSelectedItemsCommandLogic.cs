@@ -137,7 +137,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
                         // When the business-logic command returns a value, it must be a
                         // Guid-to-browsable dictionary; it records imported items for the
                         // retained-browsables list.
-                        System.Collections.Generic.Dictionary<Guid, IBrowsable> retainedBrowsables = (System.Collections.Generic.Dictionary<Guid, IBrowsable>)commandResult.ReturnValue;
+                        Dictionary<Guid, IBrowsable> retainedBrowsables = (Dictionary<Guid, IBrowsable>)commandResult.ReturnValue;
                         vciViewModelInternal.RetainedBrowsables.AddImportItems(retainedBrowsables);
                     }
                 }
@@ -167,9 +167,9 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
             var children = CommandData.GenericBrowser.GetChildren(browsable, BrowsableCollectionBehavior.Default);
             foreach (IBrowsable child in children)
             {
-                foreach (var grandChild in GetLeafBrowsables(child))
+                foreach (var leaf in GetLeafBrowsables(child))
                 {
-                    yield return grandChild;
+                    yield return leaf;
                 }
             }
         }

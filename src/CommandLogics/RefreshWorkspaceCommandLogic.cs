@@ -45,13 +45,13 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
                 return new CommandResult(CommandReturnCodes.OK);
             }
 
-            var executionModel = ((IVciViewModelInternal)CommandData.VciViewModel).Workspace;
-            if (null == executionModel)
+            var workspace = ((IVciViewModelInternal)CommandData.VciViewModel).Workspace;
+            if (null == workspace)
             {
                 throw new InvalidOperationException("A workspace should always exist if the workspace path adapter was not null.");
             }
 
-            string workspacePath = executionModel.WorkspaceSupportProvider.DataBindingSupport.RootPathAdapter.PropertyValue as string;
+            string workspacePath = workspace.WorkspaceSupportProvider.DataBindingSupport.RootPathAdapter.PropertyValue as string;
             var currentDirectory = currentPathAdapter.PropertyValue as string;
             if (string.IsNullOrWhiteSpace(currentDirectory))
             {

@@ -209,14 +209,14 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
             var workingContext = WorkingContext.FindWorkingContextForGivenObjects(new IBrowsable[] { browsable });
 
             // load client logic provider
-            var copyPasteLogicLoadFilter = new DlcLoadFilter { InterfaceIds = new[] { typeof(IVciClientProvider).FullName } };
-            var copyPasteLogicDlcs = workingContext.DlcManager.Load(copyPasteLogicLoadFilter);
+            var clientProviderLoadFilter = new DlcLoadFilter { InterfaceIds = new[] { typeof(IVciClientProvider).FullName } };
+            var clientProviderDlcs = workingContext.DlcManager.Load(clientProviderLoadFilter);
 
             IVciSupportProvider supportProvider = null;
 
-            foreach (var copyPasteLogicDlc in copyPasteLogicDlcs)
+            foreach (var clientProviderDlc in clientProviderDlcs)
             {
-                var clientProvider = copyPasteLogicDlc as IVciClientProvider;
+                var clientProvider = clientProviderDlc as IVciClientProvider;
                 if (clientProvider == null)
                 {
                     throw new InvalidOperationException("The client logic provider dlc was not an IVciClientProvider.");

@@ -72,9 +72,9 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
                     yield return true;
                 }
 
-                foreach (var availablity in CheckForBrowsableWorkspacePath(childBrowsable))
+                foreach (var availability in CheckForBrowsableWorkspacePath(childBrowsable))
                 {
-                    yield return availablity;
+                    yield return availability;
                 }
             }
         }
