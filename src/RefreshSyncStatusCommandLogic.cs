@@ -61,9 +61,9 @@ namespace Siemens.Automation.Vci.ViewModel.UI
 
             // The command is enabled only when the selected project maps to a workspace entry; the
             // same lookup is repeated in Execute.
-            var e = GetWorkspaceEntry() != null ;
-            commandUiUpdate.Enabled = e ;
-            return e ;
+            var enabled = GetWorkspaceEntry() != null ;
+            commandUiUpdate.Enabled = enabled ;
+            return enabled ;
         }
 
         /// <summary>

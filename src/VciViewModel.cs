@@ -32,14 +32,14 @@ namespace Siemens.Automation.Vci.ViewModel.UI
         private readonly ProjectBrowsableFactory m_ProjectBrowsableFactory;
 
         internal VciViewModel(IVciClientProvider[] vciClientProvider, IWorkingContext workingContext, IWorkspaceStorageQueryHelper storageQueryHelper,
-            ICoreObject browsabletoStart)
+            ICoreObject startObject)
         {
             // Created first because the ProjectViewModel constructor reads it back through
             // IVciViewModelInternal to build its root browsable.
             m_ProjectBrowsableFactory = new ProjectBrowsableFactory();
-            // Throws if browsabletoStart is null; the workspace service is read from the start
+            // Throws if startObject is null; the workspace service is read from the start
             // object itself, not from the working context.
-            m_Workspace = browsabletoStart.GetService<IWorkspace>();
+            m_Workspace = startObject.GetService<IWorkspace>();
             m_WorkspaceDirectoryWatcher = new WorkspaceDirectoryWatcher();
 
             m_SyncSelectionHandler = new SyncSelectionHandler();

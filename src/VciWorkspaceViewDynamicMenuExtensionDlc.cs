@@ -42,21 +42,21 @@ namespace Siemens.Automation.Vci.ViewModel.UI
 
             // Without the factory or either feature instance set, no menu items are added at all,
             // not even the loading placeholder.
-            var cm = m_AddInManager.GetService<IFeatureInstanceManagerFactory>() ;
-            if (cm == null)
+            var featureInstanceManagerFactory = m_AddInManager.GetService<IFeatureInstanceManagerFactory>() ;
+            if (featureInstanceManagerFactory == null)
             {
                 return;
             }
 
             //get the local context menus
-            var localContextMenus = cm.CreateInstance<VciFeatureInstanceData>();
+            var localContextMenus = featureInstanceManagerFactory.CreateInstance<VciFeatureInstanceData>();
             if (localContextMenus == null)
             {
                 return;
             }
 
             //get the addin context menus
-            var addInContextMenus  = cm.CreateInstance<VciRepositoryAddIn>();
+            var addInContextMenus  = featureInstanceManagerFactory.CreateInstance<VciRepositoryAddIn>();
             if (addInContextMenus == null)
             {
                 return;

@@ -27,7 +27,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.DataBinding.PropertyAdapter
             m_Browsable = browsable;
             m_ViewModel = viewModel;
             m_CalculationStrategy = new CachingCalculationStrategy<CompareStatus?>(this.CalculateAggregateStatus);
-            m_Subcriptions = new List<IBrowsable>();
+            m_Subscriptions = new List<IBrowsable>();
         }
 
         #endregion
@@ -275,7 +275,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.DataBinding.PropertyAdapter
                 {
                     this.Unsubscribe();
                     ((IProjectViewModelInternal)m_ViewModel.ProjectViewModel).Refreshed -= CollectionRefreshed;
-                    m_Subcriptions.Clear();
+                    m_Subscriptions.Clear();
                     m_Children = null;
                 }
             }
@@ -308,13 +308,13 @@ namespace Siemens.Automation.Vci.ViewModel.UI.DataBinding.PropertyAdapter
             // The list makes the child subscription idempotent: a child already hooked, for
             // instance through an ItemAdded hint for a known child, is not hooked twice, and
             // deleted children are never hooked.
-            if (m_Subcriptions.Contains(childBrowsable) || childBrowsable.IsDeleted)
+            if (m_Subscriptions.Contains(childBrowsable) || childBrowsable.IsDeleted)
             {
                 return;
             }
 
             ((ProjectBrowsable)childBrowsable).GetStatusPropertyAdapter().PropertyChanged += InvalidateCacheAndNotifyListeners;
-            m_Subcriptions.Add(childBrowsable);
+            m_Subscriptions.Add(childBrowsable);
         }
 
         private void Unsubscribe()
@@ -340,13 +340,13 @@ namespace Siemens.Automation.Vci.ViewModel.UI.DataBinding.PropertyAdapter
 
         private void UnsubscribeToChildBrowsableStatusChange(IBrowsable childBrowsable)
         {
-            if (!m_Subcriptions.Contains(childBrowsable))
+            if (!m_Subscriptions.Contains(childBrowsable))
             {
                 return;
             }
 
             ((ProjectBrowsable)childBrowsable).GetStatusPropertyAdapter().PropertyChanged -= InvalidateCacheAndNotifyListeners;
-            m_Subcriptions.Remove(childBrowsable);
+            m_Subscriptions.Remove(childBrowsable);
         }
 
         private void AggregatedStatusPropertyAdapter_CollectionChangedEvent(object sender, BrowsableCollectionChangedEventArgs e) {
@@ -384,7 +384,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.DataBinding.PropertyAdapter
         private readonly IVciViewModel m_ViewModel;
         private IBrowsableCollection m_Children;
         private bool m_Subscribed;
-        private List<IBrowsable> m_Subcriptions;
+        private List<IBrowsable> m_Subscriptions;
 
         #endregion
     }

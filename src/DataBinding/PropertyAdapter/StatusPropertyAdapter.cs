@@ -215,21 +215,21 @@ namespace Siemens.Automation.Vci.ViewModel.UI.DataBinding.PropertyAdapter
 
       string historyValue = history.Value.FileHashValue;
       // An ordinal comparison, so hashes differing only in case count as different.
-      int fileHashesAreEqual = String.CompareOrdinal(workspaceValue, historyValue);
+      int fileHashComparison = String.CompareOrdinal(workspaceValue, historyValue);
 
-      if (fingerprintsAreEqual && fileHashesAreEqual == 0)
+      if (fingerprintsAreEqual && fileHashComparison == 0)
       {
         return new CompareStatus(SyncState.InSync, false, false);
       }
-      if (fingerprintsAreEqual && fileHashesAreEqual != 0)
+      if (fingerprintsAreEqual && fileHashComparison != 0)
       {
         return new CompareStatus(SyncState.OutOfSync, false, true);
       }
-      if (!fingerprintsAreEqual && fileHashesAreEqual == 0)
+      if (!fingerprintsAreEqual && fileHashComparison == 0)
       {
         return new CompareStatus(SyncState.OutOfSync, true, false);
       }
-      if (!fingerprintsAreEqual && fileHashesAreEqual != 0)
+      if (!fingerprintsAreEqual && fileHashComparison != 0)
       {
         return new CompareStatus(SyncState.OutOfSync, true, true);
       }

@@ -170,8 +170,8 @@ namespace Siemens.Automation.Vci.ViewModel.UI.DataBinding.PropertyAdapter
                     // while the new entry is created.
                     m_ViewModel.RetainedBrowsables.Retain(m_ParentBrowsable);
 
-                    var commonServices = new CommonServiceLoader(WorkingContext.FindWorkingContextForGivenObjects(new[] {m_ParentBrowsable})).LoadCommandProcessor();
-                    new CreateWorkspaceEntryCommandData(m_ParentBrowsable, filePath, workspace).Execute(commonServices);
+                    var commandProcessor = new CommonServiceLoader(WorkingContext.FindWorkingContextForGivenObjects(new[] {m_ParentBrowsable})).LoadCommandProcessor();
+                    new CreateWorkspaceEntryCommandData(m_ParentBrowsable, filePath, workspace).Execute(commandProcessor);
 				}
 			}
         }

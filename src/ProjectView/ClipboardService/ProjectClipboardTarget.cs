@@ -47,25 +47,25 @@ namespace Siemens.Automation.Vci.ViewModel.UI.ProjectView.ClipboardService
         {
             // An "as" cast that yields null for a non-browsable still gets wrapped. Only the
             // alternate target is null-guarded.
-            var targetObject2 = new ProjectClipboardBrowsable(targetObject as IBrowsable);
-            IBrowsable alternateTargetObject2 = null;
+            var wrappedTarget = new ProjectClipboardBrowsable(targetObject as IBrowsable);
+            IBrowsable wrappedAlternateTarget = null;
             if (alternateTargetObject != null)
             {
-                alternateTargetObject2 = new ProjectClipboardBrowsable(alternateTargetObject as IBrowsable);
+                wrappedAlternateTarget = new ProjectClipboardBrowsable(alternateTargetObject as IBrowsable);
             }
-            m_DefaultClipboardTarget.DoDragDrop(targetObject2, alternateTargetObject2, dragEventArgs, formatterCache, pasteBehaviour, mouseButton, viewDescription);
+            m_DefaultClipboardTarget.DoDragDrop(wrappedTarget, wrappedAlternateTarget, dragEventArgs, formatterCache, pasteBehaviour, mouseButton, viewDescription);
         }
 
         public void DoDragOver(object targetObject, object alternateTargetObject, DragEventArgs dragEventArgs, IFormatterCache formatterCache,
                                PasteBehaviour pasteBehaviour, Siemens.Automation.CommonServices.ClipboardService.MouseButton mouseButton, IViewDescription viewDescription)
         {
-            var owner = new ProjectClipboardBrowsable(targetObject as IBrowsable);
-            IBrowsable alternateTargetObject2 = null;
+            var wrappedTarget = new ProjectClipboardBrowsable(targetObject as IBrowsable);
+            IBrowsable wrappedAlternateTarget = null;
             if (alternateTargetObject != null)
             {
-                alternateTargetObject2 = new ProjectClipboardBrowsable(alternateTargetObject as IBrowsable);
+                wrappedAlternateTarget = new ProjectClipboardBrowsable(alternateTargetObject as IBrowsable);
             }
-            m_DefaultClipboardTarget.DoDragOver(owner, alternateTargetObject2, dragEventArgs, formatterCache, pasteBehaviour, mouseButton, viewDescription);
+            m_DefaultClipboardTarget.DoDragOver(wrappedTarget, wrappedAlternateTarget, dragEventArgs, formatterCache, pasteBehaviour, mouseButton, viewDescription);
         }
     }
 }

@@ -30,10 +30,10 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.DataBinding
         {
             get
             {
-                IPropertyAdapter propertyContainer;
-                if (m_PropertyAdapters.TryGetValue(name, out propertyContainer))
+                IPropertyAdapter propertyAdapter;
+                if (m_PropertyAdapters.TryGetValue(name, out propertyAdapter))
                 {
-                    return propertyContainer;
+                    return propertyAdapter;
                 }
                 // Unknown property names give null instead of throwing.
                 return null;
