@@ -58,7 +58,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
 
         private void InitializeTypesFilterPropertyAdapter(ICommandUIUpdateData uiData)
         {
-            IPropertyAdapter propertyAdapter = ((IVciViewModelInternal)CommandData.VciViewModel).FilterComboboxAdapter;
+            IPropertyAdapter propertyAdapter = m_VciViewModelInternal.FilterComboboxAdapter;
             uiData.PropertyContainer = new PropertyContainerBase(new[] { propertyAdapter });
             uiData.PropertyName = propertyAdapter.PropertyName;
             propertyAdapter.PropertyChanged += OnFilterSelectionChanged;

@@ -40,7 +40,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
 
             // Assumes the source browsable is a ProjectBrowsable, otherwise the cast throws.
             // Navigation targets the inner browsable, not the wrapper.
-            var projectBrowsable = (ProjectBrowsable)(INavigable)CommandData.SourceBrowsable;
+            var projectBrowsable = (ProjectBrowsable)CommandData.SourceBrowsable;
             // UI update and Execute build identical command data so that the enabled state matches
             // what Execute will actually do. Both places have to be changed together.
             var gotoCommandData = new GotoNavigationCommandData(projectBrowsable.InnerBrowsable, true, false, false);
@@ -49,7 +49,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
 
         public override CommandResult Execute()
         {
-            var projectBrowsable = (ProjectBrowsable)(INavigable)CommandData.SourceBrowsable;
+            var projectBrowsable = (ProjectBrowsable)CommandData.SourceBrowsable;
             var gotoCommandData = new GotoNavigationCommandData(projectBrowsable.InnerBrowsable, true, false, false);
             return gotoCommandData.Execute(m_CommandProcessor);
         }

@@ -39,9 +39,9 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
                 throw new ArgumentNullException(nameof(commandUiUpdate));
             }
 
-            // The double cast assumes the source browsable is a ProjectBrowsable. Any other type
+            // The cast assumes the source browsable is a ProjectBrowsable. Any other type
             // throws InvalidCastException during the UI update.
-            var file = ((ProjectBrowsable) (INavigable)CommandData.SourceBrowsable).WorkspaceFilePath;
+            var file = ((ProjectBrowsable)CommandData.SourceBrowsable).WorkspaceFilePath;
             // A null WorkspaceFilePath means the item is not linked, so the command is disabled.
             if (file == null)
             {
@@ -67,7 +67,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
         {
             // Execute repeats the null check because it can be invoked without a preceding UI
             // update. An unlinked item is treated as a caller error here, not as a no-op.
-            var file = ((ProjectBrowsable) (INavigable)CommandData.SourceBrowsable).WorkspaceFilePath;
+            var file = ((ProjectBrowsable)CommandData.SourceBrowsable).WorkspaceFilePath;
             if (file == null)
             {
                 throw new InvalidOperationException("This command should not be called for unlinked items.");
