@@ -127,17 +127,16 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
                 if (!workspaceDirectory.Exists)
                 {
                     var exception = new UserException(m_ServiceId, "WorkspaceMissing");
-                    var result = new CommandResult(CommandReturnCodes.ERROR_EXCEPTION_ACCEPTED, null, exception);
-                    return result;
+                    return new CommandResult(CommandReturnCodes.ERROR_EXCEPTION_ACCEPTED, null, exception);
                 }
 
                 // Items with no workspace entry for their Guid are silently dropped, and an entry
                 // reached twice is taken once. syncEntries can therefore be shorter than
-                // sourceEntries, or empty.
-                var sourceEntries = GetAllImportableItems(CommandData.SourceBrowsables).ToArray();
+                // sourceItems, or empty.
+                var sourceItems = GetAllImportableItems(CommandData.SourceBrowsables).ToArray();
                 IList<IWorkspaceEntry> syncEntries = new List<IWorkspaceEntry>();
 
-                foreach (var item in sourceEntries)
+                foreach (var item in sourceItems)
                 {
                     IWorkspaceEntry workspaceEntry;
                     if(workspace.TryGetWorkspaceEntryForObject(((ProjectBrowsable)item).Guid, out workspaceEntry)
@@ -191,7 +190,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
             var result = new List<IBrowsable>();
             foreach (var sourceObject in sourceObjects)
             {
-                var allBrowsables = GetChildren(sourceObject);
+                var allBrowsables = GetDifferingItems(sourceObject);
                 foreach (var browsable in allBrowsables)
                 {
                     result.Add(browsable);
@@ -232,7 +231,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
         /// differs. Such a node is yielded alone and its children are not visited. Nodes with no
         /// compare status, or with an Equal or InComparing state, are descended into instead.
         /// </summary>
-        private IEnumerable<IBrowsable> GetChildren(IBrowsable browsable)
+        private IEnumerable<IBrowsable> GetDifferingItems(IBrowsable browsable)
         {
 
             var supportProvider = this.GetSupportProviderForBrowsable(browsable);
@@ -255,9 +254,9 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
             }
 
             var browsables = CommandData.GenericBrowser.GetChildren(browsable, BrowsableCollectionBehavior.None);
-            foreach (IBrowsable newKid in browsables)
+            foreach (IBrowsable child in browsables)
             {
-                foreach (var browsableChild in GetChildren(newKid))
+                foreach (var browsableChild in GetDifferingItems(child))
                 {
                     yield return browsableChild;
                 }

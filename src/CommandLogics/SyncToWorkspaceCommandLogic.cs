@@ -127,17 +127,16 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
                 if (!workspaceDirectory.Exists)
                 {
                     var exception = new UserException(m_ServiceId, "WorkspaceMissing");
-                    var result = new CommandResult(CommandReturnCodes.ERROR_EXCEPTION_ACCEPTED, null, exception);
-                    return result;
+                    return new CommandResult(CommandReturnCodes.ERROR_EXCEPTION_ACCEPTED, null, exception);
                 }
 
                 // Only items that already have a workspace entry are synced, each entry once. The
                 // others are skipped without a log entry, and an empty list still runs the command
                 // and shows the end dialog.
-                var sourceEntries = GetAllExportableItems(CommandData.SourceBrowsables).ToArray();
+                var sourceItems = GetAllExportableItems(CommandData.SourceBrowsables).ToArray();
                 IList<IWorkspaceEntry> syncEntries = new List<IWorkspaceEntry>();
 
-                foreach (var item in sourceEntries)
+                foreach (var item in sourceItems)
                 {
                     IWorkspaceEntry workspaceEntry;
                     if (workspace.TryGetWorkspaceEntryForObject(((ProjectBrowsable)item).Guid, out workspaceEntry)
@@ -190,7 +189,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
             var result = new List<IBrowsable>();
             foreach (var sourceObject in sourceObjects)
             {
-                var allBrowsables = GetChildrenAndPaths(sourceObject);
+                var allBrowsables = GetDifferingItems(sourceObject);
                 foreach (var browsable in allBrowsables)
                 {
                    result.Add(browsable);
@@ -230,7 +229,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
         /// Unlike the project-direction walk, InComparing counts as differing here, so items still
         /// being compared are included. A matching node ends descent into its subtree.
         /// </summary>
-        private IEnumerable<IBrowsable> GetChildrenAndPaths(IBrowsable browsable)
+        private IEnumerable<IBrowsable> GetDifferingItems(IBrowsable browsable)
         {
 
             var supportProvider = this.GetSupportProviderForBrowsable(browsable);
@@ -250,9 +249,9 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
             }
 
             var browsables = CommandData.GenericBrowser.GetChildren(browsable, BrowsableCollectionBehavior.None);
-            foreach (IBrowsable newKid in browsables)
+            foreach (IBrowsable child in browsables)
             {
-                foreach (var browsableChild in GetChildrenAndPaths(newKid))
+                foreach (var browsableChild in GetDifferingItems(child))
                 {
                     yield return browsableChild;
                 }
