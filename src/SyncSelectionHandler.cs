@@ -57,7 +57,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI
         {
             SetSyncActionForBrowsable(browsable, action);
 
-            FirePropertyChanged();
+            FireActionsChanged();
         }
 
         /// <summary>
@@ -75,7 +75,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI
                 SetSyncActionForBrowsable(p.Key, p.Value);
             }
 
-            FirePropertyChanged();
+            FireActionsChanged();
         }
 
         /// <summary>
@@ -85,7 +85,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI
         {
             m_SyncSelections.Remove(browsable);
 
-            FirePropertyChanged();
+            FireActionsChanged();
         }
 
         /// <summary>
@@ -98,13 +98,13 @@ namespace Siemens.Automation.Vci.ViewModel.UI
                 m_SyncSelections.Remove(browsable);
             }
 
-            FirePropertyChanged();
+            FireActionsChanged();
         }
 
         void ISyncSelectionHandler.ResetActions()
         {
             m_SyncSelections.Clear();
-            FirePropertyChanged();
+            FireActionsChanged();
         }
 
         private void SetSyncActionForBrowsable(IBrowsable browsable, SyncAction action)
@@ -159,7 +159,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI
             remove { ActionsChanged -= value; }
         }
 
-        private void FirePropertyChanged()
+        private void FireActionsChanged()
         {
             ActionsChanged?.Invoke(this, new EventArgs());
         }

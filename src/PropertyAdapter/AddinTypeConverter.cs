@@ -55,7 +55,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.PropertyAdapter
 
             if ((destinationType == typeof (MultiLanguageString)) && (value is VciAddIn))
             {
-                return GetFilterValue((VciAddIn) value);
+                return GetAddInText((VciAddIn) value);
             }
 
 	        // Any value that is not a VciAddIn, or any other target type, converts to null instead
@@ -83,7 +83,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.PropertyAdapter
         }
         #endregion 
 
-        private static MultiLanguageString GetFilterValue(VciAddIn vciAddIn)
+        private static MultiLanguageString GetAddInText(VciAddIn vciAddIn)
         {
             return (MultiLanguageString)vciAddIn.AddInName;
         }

@@ -422,10 +422,10 @@ namespace Siemens.Automation.Vci.ViewModel.UI.DataBinding.PropertyAdapter
       m_NotificationInProgress = true;
 
       // Calculate the status if an relevant information has changed that influence the sync state.
-      if (this.NotifyListeners())
+      if (this.RecalculateStatus())
       {
         // Invalidate again so listeners reading the value get a fresh calculation rather than the
-        // one made inside NotifyListeners.
+        // one made inside RecalculateStatus.
         m_CalculationStrategy.Invalidate();
         m_PropertyChanged?.Invoke(this, new PropertyAdapterUpdateEventArgs());
       }
@@ -439,7 +439,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.DataBinding.PropertyAdapter
     /// Calculates the sync state.
     /// </summary>
     /// <returns>Whether the new state differs from the previous</returns>
-    private bool NotifyListeners()
+    private bool RecalculateStatus()
     {
       // Calculates the current status and stores it as the new previous status; returns true when
       // it differs from the previous one.

@@ -55,7 +55,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.DataBinding.DataBinding.TypeConver
 			if (destinationType == typeof(MultiLanguageString) && value.GetType() == typeof(SyncAction))
 			{
 				// The value is parsed from its string form back into SyncAction before lookup.
-				return GetFilterValue(
+				return GetSyncActionText(
 					(SyncAction)Enum.Parse(typeof(SyncAction), value.ToString()));
 			}
 			return null;
@@ -82,27 +82,27 @@ namespace Siemens.Automation.Vci.ViewModel.UI.DataBinding.DataBinding.TypeConver
 			return null;
 		}
 
-		private static MultiLanguageString GetFilterValue(SyncAction filterOption)
+		private static MultiLanguageString GetSyncActionText(SyncAction syncAction)
 		{
-			MultiLanguageString filterOptionItem = null;
-			switch (filterOption)
+			MultiLanguageString syncActionText = null;
+			switch (syncAction)
 			{
 				case SyncAction.NoAction:
-					filterOptionItem = new MultiLanguageString("SyncAction.NoAction",
+					syncActionText = new MultiLanguageString("SyncAction.NoAction",
 						typeof(SyncActionTypeConverter));
 					break;
 				case SyncAction.Import:
-					filterOptionItem = new MultiLanguageString("SyncAction.Import",
+					syncActionText = new MultiLanguageString("SyncAction.Import",
 						typeof(SyncActionTypeConverter));
 					break;
 				case SyncAction.Export:
-					filterOptionItem = new MultiLanguageString("SyncAction.Export",
+					syncActionText = new MultiLanguageString("SyncAction.Export",
 						typeof(SyncActionTypeConverter));
 					break;
 			}
 
 			// SyncAction values not listed above give null text.
-			return filterOptionItem;
+			return syncActionText;
 		}
 
 		private readonly IPropertyAdapter m_StatusPropertyAdapter;
