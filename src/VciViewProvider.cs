@@ -34,7 +34,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI
             // Every loaded component that does not implement IVciClientProvider is dropped, so the
             // array may be empty.
             var clientProviders = WorkingContext.DlcManager.Load(clientFilter);
-            m_VciClientProviders = clientProviders.OfType<IVciClientProvider>().Select(client => client).ToArray();
+            m_VciClientProviders = clientProviders.OfType<IVciClientProvider>().ToArray();
         }
 
         public IVciViewModel CreateViewModel(ICoreObject workspaceCoreObject)
