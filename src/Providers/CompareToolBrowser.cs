@@ -154,19 +154,19 @@ namespace Siemens.Automation.Vci.ViewModel.UI.Providers
 		{
 			add
 			{
-				m_PropertyChanged += value;
+				m_ObjectChanged += value;
 			}
 			remove
 			{
 				// Removing from a null delegate is harmless, so this check only skips a no-op.
-				if (m_PropertyChanged != null)
+				if (m_ObjectChanged != null)
 				{
-					m_PropertyChanged -= value;
+					m_ObjectChanged -= value;
 				}
 			}
 		}
 
-		private EventHandler m_PropertyChanged;
+		private EventHandler m_ObjectChanged;
 
 		#endregion
 	}

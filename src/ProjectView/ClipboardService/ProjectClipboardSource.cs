@@ -61,9 +61,9 @@ namespace Siemens.Automation.Vci.ViewModel.UI.ProjectView.ClipboardService
             ((IIndependentFormatter)formatterCache.GetWritableFormatter(typeof(IIndependentFormatter))).Add(ClipboardFormattableFromObject(m_SourceObject), ClipboardObjectRoles.Source, null);
         }
 
-        private static IClipboardFormattable ClipboardFormattableFromObject(IBrowsable formattable)
+        private static IClipboardFormattable ClipboardFormattableFromObject(IBrowsable browsable)
         {
-            return formattable.AccessService<IClipboardFormattable>();
+            return browsable.AccessService<IClipboardFormattable>();
         }
     }
 }

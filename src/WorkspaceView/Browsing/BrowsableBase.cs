@@ -24,11 +24,11 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.Browsing
 	{
 		IPropertyContainer m_PropertyContainer;
 		IPropertyAdapter m_WorkspacePropertyAdapter;
-		readonly IVciViewModel VciViewModel;
+		readonly IVciViewModel m_VciViewModel;
 
 		internal BrowsableBase(IVciViewModel vciViewModel)
 		{
-			this.VciViewModel = vciViewModel; 
+			m_VciViewModel = vciViewModel; 
 		}
 
         /// <summary>
@@ -81,7 +81,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.Browsing
 		{
 			// Lazily created and reused, so repeated calls return one adapter bound to this
 			// browsable.
-			return m_WorkspacePropertyAdapter ?? (m_WorkspacePropertyAdapter = new WorkspacePropertyAdapter(this, VciViewModel));
+			return m_WorkspacePropertyAdapter ?? (m_WorkspacePropertyAdapter = new WorkspacePropertyAdapter(this, m_VciViewModel));
 		}
 		
 		/// <summary>
@@ -239,7 +239,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.Browsing
 			{
 				// The scope is keyed by the workspace core object's Guid, so all browsables of one
 				// workspace share the same scope.
-				Guid guid = ServiceProviderHelper.AccessService<ICoreObject>(((IVciViewModelInternal)VciViewModel).Workspace).Guid;
+				Guid guid = ServiceProviderHelper.AccessService<ICoreObject>(((IVciViewModelInternal)m_VciViewModel).Workspace).Guid;
 				return new ObjectScope("Workspace", guid.ToString());
 			}
 		}
@@ -254,7 +254,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.Browsing
 			{
 				// The path is copied from the workspace's own scope path before appending, so the
 				// workspace provider's path is not modified.
-				ObjectScopePath path = new ObjectScopePath(ServiceProviderHelper.AccessService<IObjectScopeProvider>(ServiceProviderHelper.AccessService<ICoreObject>(((IVciViewModelInternal)VciViewModel).Workspace)).ScopePath);
+				ObjectScopePath path = new ObjectScopePath(ServiceProviderHelper.AccessService<IObjectScopeProvider>(ServiceProviderHelper.AccessService<ICoreObject>(((IVciViewModelInternal)m_VciViewModel).Workspace)).ScopePath);
 				// The workspace scope is appended as the last path element.
 				path.Add(((IObjectScopeProvider)this).Scope);
 				return path;
@@ -365,19 +365,19 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.Browsing
 
 			if (serviceType == typeof(IVciViewModel))
 			{
-				return VciViewModel;
+				return m_VciViewModel;
 			}
 
 			if (serviceType == typeof(IWorkspace))
 			{
 				// The view model is cast to its internal interface, which must be implemented or
 				// this throws InvalidCastException.
-				return ((IVciViewModelInternal)VciViewModel).Workspace;
+				return ((IVciViewModelInternal)m_VciViewModel).Workspace;
 			}
 
 			if (serviceType == typeof(IWorkingContextProvider))
 			{
-				return ((IVciViewModelInternal)VciViewModel).Workspace.GetService<IWorkingContextProvider>();
+				return ((IVciViewModelInternal)m_VciViewModel).Workspace.GetService<IWorkingContextProvider>();
 			}
 
 			// Unknown service types yield null instead of throwing.

@@ -9,7 +9,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.Browsing
     /// </summary>
     internal class MissingOrInvalidBrowsable : BrowsableBase
     {
-        private readonly string m_MissingFolderText;
+        private readonly string m_MissingItemText;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="T:Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.Browsing.MissingOrInvalidBrowsable" /> class.
@@ -20,14 +20,14 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.Browsing
         internal MissingOrInvalidBrowsable(string missingItemText, IVciViewModel vciViewModel)
             : base(vciViewModel)
         {
-            m_MissingFolderText = missingItemText;
+            m_MissingItemText = missingItemText;
         }
 
         protected override IEnumerable<IPropertyAdapter> GetPropertyAdapters()
         {
             // The caller's text is shown as the row name; it is either a localized message or an
             // invalid directory name.
-            yield return new NamePropertyAdapter(m_MissingFolderText);
+            yield return new NamePropertyAdapter(m_MissingItemText);
 
             yield return new FileTypePropertyAdapter(this, FileType.MissingOrInvalidFolder);
         }

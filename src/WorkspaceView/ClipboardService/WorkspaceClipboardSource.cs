@@ -62,10 +62,10 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.ClipboardService
             writableFormatter.Add(ClipboardFormattableFromObject(m_SourceObject), ClipboardObjectRoles.Original, null);
         }
 
-        private static IClipboardFormattable ClipboardFormattableFromObject(IBrowsable formattable)
+        private static IClipboardFormattable ClipboardFormattableFromObject(IBrowsable browsable)
         {
             // The formattable is obtained as a service of the browsable itself, not by casting it.
-            return ServiceProviderHelper.AccessService<IClipboardFormattable>(formattable);
+            return ServiceProviderHelper.AccessService<IClipboardFormattable>(browsable);
         }
     }
 }

@@ -29,12 +29,12 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.ClipboardService
             {
                 // Types are compared by full name, so types of that name from another load context
                 // also match.
-                var onlyFolderTypes = command.CommandObjects.Cast<object>().All(obj =>
+                var onlyWorkspaceItemTypes = command.CommandObjects.Cast<object>().All(obj =>
                   obj.GetType().FullName == typeof(SubfolderBrowsable).FullName ||
                   obj.GetType().FullName == typeof(EmptyFolderBrowsable).FullName ||
                   obj.GetType().FullName == typeof(FileBrowsable).FullName);
 
-                if (onlyFolderTypes)
+                if (onlyWorkspaceItemTypes)
                 {
                     updateUI.Enabled = true;
                 }

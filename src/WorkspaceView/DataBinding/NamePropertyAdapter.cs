@@ -7,17 +7,17 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.DataBinding
     /// </summary>
     internal class NamePropertyAdapter : PropertyAdapterBase
     {
-        private readonly string m_MissingOrEmptyText;
+        private readonly string m_Name;
 
-        public NamePropertyAdapter(string missingOrEmptyText) :
+        public NamePropertyAdapter(string name) :
             base(null, "Workspace.Column.Name", typeof(string))
         {
-            m_MissingOrEmptyText = missingOrEmptyText;
+            m_Name = name;
         }
 
         protected override object GetValue()
         {
-            return m_MissingOrEmptyText;
+            return m_Name;
         }
     }
 }
