@@ -103,8 +103,8 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
         /// <summary>
         /// Plain constants let the struct fields be assigned without casting the enums.
         /// </summary>
-        private const int SW_SHOW = 5;
-        private const uint SEE_MASK_INVOKEIDLIST = 12;
+        private const int SW_SHOW = (int)ShowCommands.SW_SHOW;
+        private const uint SEE_MASK_INVOKEIDLIST = (uint)ShellExecuteMaskFlags.SEE_MASK_INVOKEIDLIST;
 
         [DllImport("shell32.dll", CharSet = CharSet.Auto)]
         static extern bool ShellExecuteEx(ref SHELLEXECUTEINFO lpExecInfo);
