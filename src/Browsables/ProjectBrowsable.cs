@@ -370,7 +370,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.Browsables
             // refreshed.
             if (m_StatusPropertyAdapter is StatusPropertyAdapter)
             {
-                (m_StatusPropertyAdapter as StatusPropertyAdapter)?.InvalidateCacheAndNotifyListeners();
+                ((StatusPropertyAdapter)m_StatusPropertyAdapter).InvalidateCacheAndNotifyListeners();
             }
         }
     }
