@@ -67,13 +67,13 @@ namespace Siemens.Automation.Vci.ViewModel.UI
             if (m_VciBrowsableCollectionContainer == null || m_VciBrowsableCollectionContainer.IsDisposed)
             {
                 m_VciBrowsableCollectionContainer = new VciBrowsableCollectionContainer(BrowsableCollectionBehavior.ShowProgressWithDelay);
-                var browsWrapper = new ProjectBrowsableCollectionWrapper(m_VciBrowsableCollectionContainer, m_VciViewModel, m_StorageQueryHelper);
+                var browsableWrapper = new ProjectBrowsableCollectionWrapper(m_VciBrowsableCollectionContainer, m_VciViewModel, m_StorageQueryHelper);
                 
                 // the BlCollectionContainer couldn't be used because ViewCollectionsLogic is not able to place the items from different collections in the right way in the ProjectNavigator
                 foreach (var client in m_VciClientProvider)
                 {
                     var vciCollection = new VciFilteringBrowsableCollection(client.GetExportableObjects(),
-                        SourceCollectionSynchronization.ProvideChangeNotification, BrowsableCollectionBehavior.ShowProgressWithDelay, browsWrapper.InternalWrapElement, m_VciViewModel);
+                        SourceCollectionSynchronization.ProvideChangeNotification, BrowsableCollectionBehavior.ShowProgressWithDelay, browsableWrapper.InternalWrapElement, m_VciViewModel);
 
                     m_VciBrowsableCollectionContainer.AddCollection(vciCollection);
                     m_VciBrowsableCollectionContainer.AddCollection(client.GetImportTargetObjects());

@@ -30,10 +30,10 @@ namespace Siemens.Automation.Vci.ViewModel.UI.BrowsableFiltering
         private readonly FilterMode m_FilterMode;
         private readonly IVciViewModel m_VciViewModel;
 
-        public VciWorkspaceViewFilter(FilterMode value, IVciViewModel vciViewModel)
+        public VciWorkspaceViewFilter(FilterMode filterMode, IVciViewModel vciViewModel)
         {
             m_VciViewModel = vciViewModel;
-            m_FilterMode = value;
+            m_FilterMode = filterMode;
         }
 
         /// <summary>

@@ -185,7 +185,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.FileSystem
         {
             // This handler is getting called on a thread that isn't supposed to do file operations at this stage.
             // Thus, we queue the actual callback on a new thread.
-            ThreadPool.QueueUserWorkItem(cb => callback(s, e));
+            ThreadPool.QueueUserWorkItem(state => callback(s, e));
         }
 
         public void Dispose()

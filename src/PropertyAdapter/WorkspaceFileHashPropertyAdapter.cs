@@ -48,8 +48,8 @@ namespace Siemens.Automation.Vci.ViewModel.UI.PropertyAdapter
                     return null;
                 }
 
-                var valueFile = workspaceFileValue.ToString();
-                if (!File.Exists(valueFile))
+                var filePath = workspaceFileValue.ToString();
+                if (!File.Exists(filePath))
                 {
                     return null;
                 }

@@ -33,10 +33,10 @@ namespace Siemens.Automation.Vci.ViewModel.UI.WorkspaceView.Browsing
             }
         }
 
-        internal DefaultClipboardTargetBrowsable(CurrentDirectoryPropertyAdapter currentDirectory, IVciViewModel vciViewModel)
+        internal DefaultClipboardTargetBrowsable(CurrentDirectoryPropertyAdapter currentDirectoryPropertyAdapter, IVciViewModel vciViewModel)
             : base(vciViewModel)
         {
-            m_CurrentDirectoryPropertyAdapter = currentDirectory;
+            m_CurrentDirectoryPropertyAdapter = currentDirectoryPropertyAdapter;
         }
 
         /// <summary>
