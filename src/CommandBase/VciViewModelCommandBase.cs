@@ -168,7 +168,7 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandBase
       /// This overload takes five out parameters. The call inside it resolves to the base method
       /// with four.
       /// </summary>
-      protected new void GetLogStatistics( VciPersistentLogger vciLogger, out int error, out int successes, out int warnings , out int alreadyLinked )
+      protected void GetLogStatistics( VciPersistentLogger vciLogger, out int error, out int successes, out int warnings , out int alreadyLinked )
       {
          GetLogStatistics( vciLogger, out error, out successes, out warnings );
          // Unlike the base counts, this one reads vciLogger.Messages again instead of using the
