@@ -60,8 +60,8 @@ namespace Siemens.Automation.Vci.ViewModel.UI.CommandLogics
         {
             // Materialized once, because GetAllInconsistentItems looks up a support provider for
             // every leaf each time it is enumerated.
-            var arrayOfInconsistentitems = GetAllInconsistentItems(CommandData.SourceBrowsables).ToArray();
-            return new WorkflowCompileCommandData(arrayOfInconsistentitems).ExecuteCallerHandlesReturnedException(m_CommandProcessor);
+            var inconsistentItems = GetAllInconsistentItems(CommandData.SourceBrowsables).ToArray();
+            return new WorkflowCompileCommandData(inconsistentItems).ExecuteCallerHandlesReturnedException(m_CommandProcessor);
         }
         #endregion
 
